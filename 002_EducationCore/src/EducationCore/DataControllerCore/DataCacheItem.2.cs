@@ -1,0 +1,33 @@
+using System;
+
+namespace EducationCore.DataControllerCore
+{
+
+    /// <summary>
+    /// Login settings entered by the user: server address plus credentials.
+    /// </summary>
+    public class AuthSettings
+    {
+        public string ServerUrl { get; set; }
+        public string Username { get; set; }
+        public string Password { get; set; }
+    }
+
+    /// <summary>
+    /// Access and refresh tokens, each paired with the time until which it stays valid.
+    /// </summary>
+    public class AuthTokens
+    {
+        public AuthTokens()
+        {
+        }
+
+        public string AccessToken { get; set; }
+
+        public DateTimeOffset AccessTokenGueltigBis { get; set; }
+
+        public string RefreshToken { get; set; }
+
+        public DateTimeOffset RefreshTokenGueltigBis { get; set; }
+    }
+}
