@@ -9,7 +9,6 @@ using Akavache;
 using Education.VOs;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace Education.DataController
@@ -427,7 +426,7 @@ namespace Education.DataController
                                                     }
                                                     item.Color = item.CategoryColor;
                                                 }
-                                                if (item.Type != AppointmentSubject.Event)
+                                                if (item.Type != AppointmentType.Event)
                                                 {
                                                     item.Color = item.CategoryColor;
                                                 }
