@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using Akavache;
+using Xunit;
+
+namespace Education.Tests
+{
+    /// <summary>
+    /// Gives the app a fresh data folder and starts web-service stand-ins (one per generation and
+    /// token lifetime) on free ports; they are stopped when the tests end.
+    /// </summary>
+    public class WebServiceFixture : IDisposable
+    {
+        private readonly Dictionary<string, (Process Process, string Url)> _servers = new Dictionary<string, (Process, string)>();
+
+        public WebServiceFixture()
+        {
+            DataFolder = Path.Combine(Path.GetTempPath(), "education-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
+            BlobCache.ApplicationName = "EducationTests";
+        }
+
+        public string DataFolder { get; }
+
+        public static string RepositoryRoot
+        {
+            get
+            {
+                var folder = new DirectoryInfo(AppContext.BaseDirectory);
+                while (!File.Exists(Path.Combine(folder.FullName, "Education.sln")))
+                    folder = folder.Parent;
+                return folder.FullName;
+            }
+        }
+
+        /// <summary>The address of a running stand-in of that generation ("classic" or "ecs").</summary>
+        public string Server(string generation, int tokenSeconds = 3600)
+        {
+            var name = generation + tokenSeconds;
+            lock (_servers)
+            {
+                if (_servers.TryGetValue(name, out var running))
+                    return running.Url;
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                var url = $"https://127.0.0.1:{port}";
+                var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
+                var dll = Path.Combine(RepositoryRoot, "stubs", "WebService", "bin", configuration, "net10.0", "WebService.dll");
+                var process = Process.Start(new ProcessStartInfo("dotnet",
+                    $"\"{dll}\" --urls {url} --generation {generation} --token-seconds {tokenSeconds}")
+                {
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true
+                });
+                WaitUntilUp(url);
+                _servers[name] = (process, url);
+                return url;
+            }
+        }
+
+        private static void WaitUntilUp(string url)
+        {
+            using var client = new HttpClient();
+            for (var i = 0; i < 100; i++)
+            {
+                try
+                {
+                    client.GetAsync(url).Wait();
+                    return;
+                }
+                catch (AggregateException)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+            throw new Exception("The web-service stand-in did not start at " + url);
+        }
+
+        public void Dispose()
+        {
+            foreach (var server in _servers.Values)
+                server.Process.Kill(true);
+        }
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<WebServiceFixture>
+    {
+    }
+}
