@@ -1,4 +1,6 @@
+using System.IO;
 using Education.Configuration;
+using Newtonsoft.Json;
 using Xamarin.Forms;
 
 namespace Education
@@ -6,9 +8,28 @@ namespace Education
     public class App : Application
     {
         /// <summary>
+        /// The app's config file; the Android head ships it as an asset, this assembly embeds it.
+        /// </summary>
+        public const string ConfigurationFileName = "de.valdalor.app.education.config.json";
+
+        private static AppConfiguration _appConfiguration;
+
+        /// <summary>
         /// The app's configuration (styles, logos, environment), read from its config file.
         /// </summary>
-        public static AppConfiguration AppConfiguration { get; private set; }
+        public static AppConfiguration AppConfiguration
+        {
+            get
+            {
+                if (_appConfiguration == null)
+                {
+                    using (var stream = typeof(App).Assembly.GetManifestResourceStream(ConfigurationFileName))
+                    using (var reader = new StreamReader(stream))
+                        _appConfiguration = JsonConvert.DeserializeObject<AppConfiguration>(reader.ReadToEnd());
+                }
+                return _appConfiguration;
+            }
+        }
 
         /// <summary>
         /// The theme the app is shown in.

@@ -21,7 +21,7 @@ app.MapPost(ecs ? "/auth/connect/token" : "/authv2/esauth/token", async (HttpReq
     var form = await request.ReadFormAsync();
     var user = form["grant_type"].ToString() switch
     {
-        "password" => store.FindUser(form["username"]) is { } u && u.Password == form["password"] ? u : null,
+        "password" => store.FindUser(form["username"]) is { } u && store.PasswordOf(u) == form["password"] ? u : null,
         "refresh_token" => store.Redeem(form["refresh_token"]),
         _ => null
     };
@@ -46,13 +46,14 @@ app.MapGet(ecs ? "/api/users/GetUserByName" : "/authv2/api/users/GetUserByName",
     if (user == null)
         return Results.NotFound();
     return ecs
-        ? Json(new { id = user.Id, name = user.UserName, contactId = user.ContactId, changePassword = user.ChangePassword, isAdUser = user.IsAdUser, eMail_Verifizierung = user.EMailVerification, contactAdressExistent = user.ContactAdressExistent, contactAdress = user.ContactAdress })
-        : Json(new { id = user.Id, userName = user.UserName, kontaktId = user.ContactId, kennwortMussGeaendertWerden = user.ChangePassword, isActiveDirectory = user.IsAdUser, eMail_Verifizierung = user.EMailVerification, contactAdressExistent = user.ContactAdressExistent, contactAdress = user.ContactAdress });
+        ? Json(new { id = user.Id, name = user.UserName, contactId = user.ContactId, changePassword = user.ChangePassword, isAdUser = user.IsAdUser, eMail_Verifizierung = store.Mails.GetValueOrDefault(user.Id, user.EMailVerification), contactAdressExistent = user.ContactAdressExistent, contactAdress = user.ContactAdress })
+        : Json(new { id = user.Id, userName = user.UserName, kontaktId = user.ContactId, kennwortMussGeaendertWerden = user.ChangePassword, isActiveDirectory = user.IsAdUser, eMail_Verifizierung = store.Mails.GetValueOrDefault(user.Id, user.EMailVerification), contactAdressExistent = user.ContactAdressExistent, contactAdress = user.ContactAdress });
 });
 
 var api = app.MapGroup(ecs ? "/api" : "/wsv2");
 api.MapGet("/KompatibilitaetInfo", () => ecs
     ? Json(new { aktuelleApiVersion = store.Data.ApiVersion })
     : Json(new { AktuelleApiVersion = store.Data.ApiVersion }));
+Api.Map(app, api, store);
 
 app.Run();

@@ -21,6 +21,10 @@ public class Seed
 {
     public int ApiVersion { get; set; }
     public List<SeedUser> Users { get; set; } = new();
+
+    /// <summary>The whole seed file, for the data that the API renders per generation.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public System.Text.Json.Nodes.JsonObject Raw { get; set; }
 }
 
 public class Store
@@ -30,15 +34,50 @@ public class Store
     private readonly ConcurrentDictionary<string, Grant> _accessTokens = new();
     private readonly ConcurrentDictionary<string, Grant> _refreshTokens = new();
 
+    private readonly string _seedFile;
+    private DateTime _seedWritten;
+    private Seed _data;
+
     public Store(string seedFile, bool ecs, int tokenSeconds, int refreshTokenSeconds)
     {
-        Data = JsonSerializer.Deserialize<Seed>(File.ReadAllText(seedFile), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+        _seedFile = seedFile;
         Ecs = ecs;
         TokenSeconds = tokenSeconds;
         RefreshTokenSeconds = refreshTokenSeconds;
     }
 
-    public Seed Data { get; }
+    /// <summary>The seed data; read again whenever the seed file has changed, so editing it changes the server's data.</summary>
+    public Seed Data
+    {
+        get
+        {
+            lock (_seedFile)
+            {
+                var written = File.GetLastWriteTimeUtc(_seedFile);
+                if (_data == null || written != _seedWritten)
+                {
+                    var text = File.ReadAllText(_seedFile);
+                    _data = JsonSerializer.Deserialize<Seed>(text, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+                    _data.Raw = System.Text.Json.Nodes.JsonNode.Parse(text).AsObject();
+                    _seedWritten = written;
+                }
+                return _data;
+            }
+        }
+    }
+
+    // What the app has sent, kept apart from the seed: passwords and mails changed, read flags,
+    // new absences, profile pictures, confirmed participations, push registrations, reset requests.
+    public ConcurrentDictionary<string, string> Passwords { get; } = new();
+    public ConcurrentDictionary<string, string> Mails { get; } = new();
+    public ConcurrentDictionary<string, bool> ReadFlags { get; } = new();
+    public ConcurrentDictionary<string, List<System.Text.Json.Nodes.JsonObject>> NewAbsences { get; } = new();
+    public ConcurrentDictionary<string, byte[]> ProfileImages { get; } = new();
+    public ConcurrentDictionary<string, bool> Participations { get; } = new();
+    public ConcurrentDictionary<string, System.Text.Json.Nodes.JsonObject> PushRegistrations { get; } = new();
+    public ConcurrentQueue<string> PasswordResets { get; } = new();
+
+    public string PasswordOf(SeedUser user) => Passwords.TryGetValue(user.Id, out var password) ? password : user.Password;
     public bool Ecs { get; }
     public int TokenSeconds { get; }
     public int RefreshTokenSeconds { get; }

@@ -21,17 +21,6 @@ namespace Education.Tests
             _fixture = fixture;
         }
 
-        /// <summary>The steps of LoginPage.LoginAsync up to the page switch.</summary>
-        private static async Task<string> LoginAsync(string serverUrl, string user, string password)
-        {
-            var localStore = DataManagerComp.Instance;
-            await localStore.EsAuthManager.LogoutAsync();
-            await localStore.EsAuthManager.SaveAuthUsernameAsync(user);
-            Settings.UseECS = await DataUiManager.Instance.GetUsedService(serverUrl);
-            return await localStore.EsAuthManager.CheckAuthSettingsAsync(
-                new AuthSettings { ServerUrl = serverUrl, Username = user, Password = password });
-        }
-
         [Theory]
         [InlineData("classic")]
         [InlineData("ecs")]
@@ -39,7 +28,7 @@ namespace Education.Tests
         {
             var server = _fixture.Server(generation);
 
-            Assert.Equal(string.Empty, await LoginAsync(server, "ben.koch", "Start123!"));
+            Assert.Equal(string.Empty, await WebServiceFixture.LoginAsync(server, "ben.koch", "Start123!"));
 
             Assert.Equal(generation == "ecs", Settings.UseECS);
             var auth = DataManagerComp.Instance.EsAuthManager;
@@ -60,7 +49,7 @@ namespace Education.Tests
         {
             var server = _fixture.Server(generation);
 
-            await Assert.ThrowsAsync<esNotValidLoginDataException>(() => LoginAsync(server, "anna.berger", "wrong"));
+            await Assert.ThrowsAsync<esNotValidLoginDataException>(() => WebServiceFixture.LoginAsync(server, "anna.berger", "wrong"));
             Assert.Equal(string.Empty, await DataManagerComp.Instance.EsAuthManager.GetAuthTokenAsync());
         }
 
@@ -71,7 +60,7 @@ namespace Education.Tests
         {
             // A lifetime under the client's 120 s margin makes the token count as expired at once.
             var server = _fixture.Server(generation, tokenSeconds: 100);
-            Assert.Equal(string.Empty, await LoginAsync(server, "anna.berger", "Start123!"));
+            Assert.Equal(string.Empty, await WebServiceFixture.LoginAsync(server, "anna.berger", "Start123!"));
             var auth = DataManagerComp.Instance.EsAuthManager;
             Assert.Equal(string.Empty, await auth.GetAuthTokenAsync(false));
 

@@ -6,7 +6,11 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Akavache;
+using Education.DataController;
+using Education.Helpers;
+using EducationCore.DataControllerCore;
 using Xunit;
 
 namespace Education.Tests
@@ -40,9 +44,9 @@ namespace Education.Tests
         }
 
         /// <summary>The address of a running stand-in of that generation ("classic" or "ecs").</summary>
-        public string Server(string generation, int tokenSeconds = 3600)
+        public string Server(string generation, int tokenSeconds = 3600, string seedFile = null)
         {
-            var name = generation + tokenSeconds;
+            var name = generation + tokenSeconds + seedFile;
             lock (_servers)
             {
                 if (_servers.TryGetValue(name, out var running))
@@ -55,7 +59,8 @@ namespace Education.Tests
                 var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
                 var dll = Path.Combine(RepositoryRoot, "stubs", "WebService", "bin", configuration, "net10.0", "WebService.dll");
                 var process = Process.Start(new ProcessStartInfo("dotnet",
-                    $"\"{dll}\" --urls {url} --generation {generation} --token-seconds {tokenSeconds}")
+                    $"\"{dll}\" --urls {url} --generation {generation} --token-seconds {tokenSeconds}"
+                    + (seedFile == null ? "" : $" --seed \"{seedFile}\""))
                 {
                     RedirectStandardOutput = true,
                     RedirectStandardError = true
@@ -82,6 +87,27 @@ namespace Education.Tests
                 }
             }
             throw new Exception("The web-service stand-in did not start at " + url);
+        }
+
+        /// <summary>A copy of the stand-in's seed file; a server started with it answers from its edited state.</summary>
+        public string CopyOfSeed()
+        {
+            var file = Path.Combine(DataFolder, Guid.NewGuid().ToString("N") + ".json");
+            Directory.CreateDirectory(DataFolder);
+            File.Copy(Path.Combine(RepositoryRoot, "stubs", "WebService", "seed.json"), file);
+            return file;
+        }
+
+        /// <summary>The steps of LoginPage.LoginAsync up to the page switch.</summary>
+        public static async Task<string> LoginAsync(string serverUrl, string user, string password)
+        {
+            var localStore = DataManagerComp.Instance;
+            await localStore.EsAuthManager.LogoutAsync();
+            localStore.ClearCache();
+            await localStore.EsAuthManager.SaveAuthUsernameAsync(user);
+            Settings.UseECS = await DataUiManager.Instance.GetUsedService(serverUrl);
+            return await localStore.EsAuthManager.CheckAuthSettingsAsync(
+                new AuthSettings { ServerUrl = serverUrl, Username = user, Password = password });
         }
 
         public void Dispose()
