@@ -1,5 +1,8 @@
 using System.IO;
+using Akavache;
 using Education.Configuration;
+using Education.DataController;
+using Education.Pages;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 
@@ -35,5 +38,34 @@ namespace Education
         /// The theme the app is shown in.
         /// </summary>
         public static OSAppTheme OSAppTheme { get; private set; }
+
+        public App()
+        {
+            OSAppTheme = RequestedTheme;
+            RequestedThemeChanged += (s, e) => OSAppTheme = e.RequestedTheme;
+            BlobCache.ApplicationName = AppConfiguration.AppEnvironment.CacheKey;
+            DataManagerComp.Initialize();
+            SwitchToLoginPage();
+        }
+
+        public void SwitchToLoginPage()
+        {
+            MainPage = new NavigationPage(new LoginPage());
+        }
+
+        public void SwitchToMainPage()
+        {
+            MainPage = new NavigationPage(new MainPage());
+        }
+
+        public void SwitchToChangePasswordPage()
+        {
+            MainPage = new NavigationPage(new ChangePasswordPage());
+        }
+
+        public void SwitchToChangeMailPage()
+        {
+            MainPage = new NavigationPage(new ChangeMailPage());
+        }
     }
 }

@@ -59,11 +59,13 @@ namespace Education.Helpers
         public static bool AutomaticDataCleanup
         {
             get { return AppSettings.GetValueOrDefault(AutomaticDataCleanupKey, false); }
+            set { AppSettings.AddOrUpdateValue(AutomaticDataCleanupKey, value); }
         }
 
         public static int AutomaticDataCleanupAfterDays
         {
             get { return AppSettings.GetValueOrDefault(AutomaticDataCleanupAfterDaysKey, 30); }
+            set { AppSettings.AddOrUpdateValue(AutomaticDataCleanupAfterDaysKey, value); }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Net;
 using System.Text.RegularExpressions;
 
 namespace Education.Helpers
@@ -28,6 +29,14 @@ namespace Education.Helpers
             if (string.IsNullOrEmpty(text) || text.Length <= maxLength)
                 return text;
             return text.Substring(0, Math.Max(0, maxLength - ellipsis.Length)) + ellipsis;
+        }
+
+        /// <summary>
+        /// Turns plain text into HTML for a web view: special characters escaped, line breaks kept.
+        /// </summary>
+        public static string ConvertTextToHtml(string text)
+        {
+            return WebUtility.HtmlEncode(text ?? string.Empty).Replace("\r\n", "<br/>").Replace("\n", "<br/>");
         }
     }
 }

@@ -1,10 +1,7 @@
 using Akavache;
-using Education.Configuration.Constants;
-using Education.Core.Classes;
 using Education.DataController;
 using Education.Elements.Buttons;
 using Education.Elements.Inputs;
-using Education.Elements.Layouts;
 using Education.Helpers;
 using Education.Interfaces;
 using Education.Localization;

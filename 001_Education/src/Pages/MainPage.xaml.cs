@@ -10,7 +10,7 @@ using Education.DataController;
 using Education.Elements.Buttons;
 using Education.Interfaces;
 using Education.VOs;
-using Microsoft.AppCenter;
+using Crashes = Microsoft.AppCenter.Crashes;
 using Syncfusion.DataSource;
 using Syncfusion.ListView.XForms;
 using Xamarin.Essentials;

@@ -11,10 +11,6 @@ using Education.DataController;
 using Education.VOs;
 using Plugin.Settings;
 using Syncfusion.SfCalendar.XForms;
-using Education.Pages.PARTS.Widgets;
-using Education.DataController.Appointment;
-using Education.Tools;
-using Education.Tools.Navigation;
 using Education.Localization;
 
 namespace Education.Pages

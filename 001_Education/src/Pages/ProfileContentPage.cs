@@ -1,17 +1,11 @@
 #region
 
 using Education.Configuration;
-using Education.Controls.Resources.Tools;
 using Education.DataController;
 using Education.Elements.Buttons;
-using Education.Elements.Layout;
-using Education.Elements.StackSequence;
-using Education.Elements.Tools;
 using Education.Helpers;
 using Education.Interfaces;
 using Education.Localization;
-using Education.Tools;
-using Education.Tools.Dynamic;
 using Education.VOs;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
@@ -82,7 +76,7 @@ namespace Education.Pages
             StyleId = "profile_page";
             AutomationId = "profile_page";
             Title = AppResources.MyProfile;
-            SetAppThemeColor(BackgroundColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Main), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Main));
+            this.SetAppThemeColor(BackgroundColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Main), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Main));
             NavigationPage.SetBackButtonTitle(this, "");
 
             //save current screen settings for keep screen on and brightness for later restore

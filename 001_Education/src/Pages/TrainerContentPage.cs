@@ -1,13 +1,10 @@
 using System;
 using System.IO;
-using Education.Controls.Extensions;
-using Education.Controls.Helpers;
 using Education.DataController;
 using Education.Elements.Buttons;
 using Education.Helpers;
 using Education.Interfaces;
 using Education.Localization;
-using Education.Tools.Helpers;
 using Education.VOs;
 using Microsoft.AppCenter.Crashes;
 using Syncfusion.XForms.Accordion;

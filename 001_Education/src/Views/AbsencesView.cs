@@ -1,6 +1,5 @@
 using System;
 
-using Education.XLabs;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using Education.VOs;
@@ -9,24 +8,17 @@ using System.Linq;
 using System.Windows.Input;
 using Education.Elements.Buttons;
 using Education.Localization;
-using Education.Core.Controller;
 using Education.Interfaces;
 using Education.DataController;
-using Education.Styles;
 using Syncfusion.ListView.XForms;
 using Syncfusion.ListView.XForms.Control.Helpers;
 using Syncfusion.DataSource;
 using Syncfusion.DataSource.Extensions;
-using Education.Widgets;
-using Education.Elements.Buttons;
 using Syncfusion.XForms.PopupLayout;
 using Education.Pages.PopUps;
 using Syncfusion.SfPullToRefresh.XForms;
 using Microsoft.AppCenter.Crashes;
 using Education.Helpers;
-using Syncfusion.SfPullToRefresh.XForms;
-using Syncfusion.Licensing;
-using Syncfusion.XForms.PopupLayout;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -1,12 +1,8 @@
 using System;
-using Education.Base;
 using Education.CustomControls;
 using Education.Localization;
-using Education.Managers;
 using Education.Pages;
-using Education.Tools;
 using Education.VOs;
-using Education.ZXing;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using Xamarin.Forms;

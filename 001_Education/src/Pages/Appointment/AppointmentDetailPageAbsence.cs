@@ -7,7 +7,6 @@ using Syncfusion.ListView.XForms;
 using Education.Pages;
 using Microsoft.AppCenter.Crashes;
 using Education.DataController;
-using Education.Extensions;
 using Education.Localization;
 using Education.Interfaces;
 
@@ -42,7 +41,7 @@ namespace Education.Pages.Appointment
 
             // Only a normal appointment whose Data is exactly an Absence (not a subclass) is taken
             // as the absence shown here.
-            if (appointment.Type == Enums.AppointmentType.NormalAppointment && appointment.Data.GetType() == typeof(Education.VOs.Absence))
+            if (appointment.Type == AppointmentType.Absence && appointment.Data.GetType() == typeof(Education.VOs.Absence))
             {
                 _currentAbsence = (Education.VOs.Absence)appointment.Data;
             }

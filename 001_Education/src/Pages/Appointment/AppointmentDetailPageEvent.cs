@@ -17,6 +17,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using static Education.VOs.AppointmentBase;
 using Grid = Xamarin.Forms.Grid;
 using Image = Xamarin.Forms.Image;

@@ -9,11 +9,9 @@ using Education;
 using Education.Localization;
 using Education.VOs;
 using Education.DataController;
-using Education.Elements;
 using Education.Interfaces;
 using Education.Controls;
 using Education.Helpers;
-using Education.Pages.Events;
 using Xamarin.Forms.Xaml;
 using System.IO;
 using System.Reactive.Linq;
@@ -22,7 +20,6 @@ using Syncfusion.ListView.XForms;
 using Microsoft.AppCenter.Crashes;
 using Syncfusion.XForms.PopupLayout;
 using Syncfusion.SfPullToRefresh.XForms;
-using Education.Tools;
 using Education.Elements.Buttons;
 
 namespace Education.Pages.Appointment

@@ -14,7 +14,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Education.Controls;
 using Education.DataController;
-using Education.Elements;
 using Education.Elements.Buttons;
 using Education.Elements.Inputs;
 using Education.Helpers;
