@@ -7,7 +7,6 @@ using Android.Gms.Common;
 using Android.OS;
 using Android.Views;
 using EducationCore.ServiceInterface;
-using EducationCore.UI.Portable;
 
 using Application = Xamarin.Forms.Application;
 using Newtonsoft.Json;
@@ -19,7 +18,6 @@ using System.Threading.Tasks;
 using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using Education.Droid.Portable;
 using AndroidX.Core.App;
 using AndroidX.AppCompat.App;
 using Acr.UserDialogs;

@@ -3,7 +3,6 @@ using Firebase.Iid;
 using Akavache;
 using System.Reactive.Linq;
 
-using EducationCore.ViewModel.Portable;
 
 namespace Education.Droid
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Android.App;
-using EducationCore.ViewModel.Portable;
 using Xamarin.Forms;
 using Akavache;
 

@@ -3,7 +3,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Util;
-using Java.IO;
 using EducationCore.ServiceInterface;
 
 namespace Education.Droid

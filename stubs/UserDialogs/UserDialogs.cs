@@ -44,6 +44,14 @@ namespace Acr.UserDialogs
 
         public static IUserDialogs Instance { get; } = new UserDialogs();
 
+        /// <summary>The activity the dialogs are shown over.</summary>
+        public static Func<Android.App.Activity> CurrentActivity { get; private set; }
+
+        public static void Init(Func<Android.App.Activity> topActivity)
+        {
+            CurrentActivity = topActivity;
+        }
+
         /// <summary>The progress dialogs shown now.</summary>
         public static IReadOnlyList<IProgressDialog> ShownProgress
         {

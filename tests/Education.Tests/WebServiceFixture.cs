@@ -44,9 +44,9 @@ namespace Education.Tests
         }
 
         /// <summary>The address of a running stand-in of that generation ("classic" or "ecs").</summary>
-        public string Server(string generation, int tokenSeconds = 3600, string seedFile = null)
+        public string Server(string generation, int tokenSeconds = 3600, string seedFile = null, int refreshTokenSeconds = 1209600)
         {
-            var name = generation + tokenSeconds + seedFile;
+            var name = generation + tokenSeconds + seedFile + refreshTokenSeconds;
             lock (_servers)
             {
                 if (_servers.TryGetValue(name, out var running))
@@ -59,7 +59,7 @@ namespace Education.Tests
                 var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
                 var dll = Path.Combine(RepositoryRoot, "stubs", "WebService", "bin", configuration, "net10.0", "WebService.dll");
                 var process = Process.Start(new ProcessStartInfo("dotnet",
-                    $"\"{dll}\" --urls {url} --generation {generation} --token-seconds {tokenSeconds}"
+                    $"\"{dll}\" --urls {url} --generation {generation} --token-seconds {tokenSeconds} --refresh-token-seconds {refreshTokenSeconds}"
                     + (seedFile == null ? "" : $" --seed \"{seedFile}\""))
                 {
                     RedirectStandardOutput = true,

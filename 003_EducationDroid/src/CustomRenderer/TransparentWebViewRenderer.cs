@@ -2,14 +2,13 @@ using System;
 using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using Education.CustomRenderer;
 using Android.Webkit;
 using Android.Graphics;
 using Xamarin.Forms.Internals;
 using Environment = System.Environment;
-using Container = Education.Container;
 using Education.Interfaces;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(Education.Droid.CustomRenderer.TransparentWebViewRenderer))]
 namespace Education.Droid.CustomRenderer
 {
     /// <summary>
