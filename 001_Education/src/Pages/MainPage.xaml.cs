@@ -1495,7 +1495,7 @@ namespace Education.Pages
                     DataUiManager.Instance.LoadContact(true);
                 });
 
-                (this.Content as CustomTabbedView)?.RefreshCurrentView();
+                customTabbedView?.RefreshCurrentView();
             }
             catch (Exception ex)
             {
@@ -1550,7 +1550,7 @@ namespace Education.Pages
         {
             try
             {
-                (this.Content as CustomTabbedView)?.OnBackButtonPressed();
+                customTabbedView?.OnBackButtonPressed();
             }
             catch (Exception ex)
             {

@@ -21,8 +21,11 @@ namespace Education.Views
         private readonly Label _newMessages = new Label();
         private readonly Label _newUpdates = new Label();
 
+        private readonly CustomTabbedView _parent;
+
         public DashboardView(CustomTabbedView parent)
         {
+            _parent = parent;
             Title = AppResources.Dashboard;
             Content = new ScrollView
             {
@@ -31,28 +34,35 @@ namespace Education.Views
                     Padding = Register.GlobalPadding,
                     Children =
                     {
-                        Tile("dashboard_next_event", AppResources.EventPlan, _nextEvent, AppResources.Calendar),
-                        Tile("dashboard_next_operation", AppResources.OperationalPlan, _nextOperation, AppResources.Calendar),
-                        Tile("dashboard_next_vacation", AppResources.vacation, _nextVacation, AppResources.Calendar),
-                        Tile("dashboard_messages", AppResources.Messages, _newMessages, AppResources.Messages),
-                        Tile("dashboard_updates", AppResources.Updates, _newUpdates, AppResources.Updates),
-                        Tile("dashboard_absences", AppResources.Absences, null, AppResources.Absences)
+                        Tile("dashboard_next_event", AppResources.EventPlan, _nextEvent, typeof(CalendarView), AppResources.Calendar, () => DataUiManager.Instance.NextEvent),
+                        Tile("dashboard_next_operation", AppResources.OperationalPlan, _nextOperation, typeof(CalendarView), AppResources.Calendar, () => DataUiManager.Instance.NextOperation),
+                        Tile("dashboard_next_vacation", AppResources.vacation, _nextVacation, typeof(CalendarView), AppResources.Calendar, () => _vacation),
+                        Tile("dashboard_messages", AppResources.Messages, _newMessages, typeof(MessageView), AppResources.Messages),
+                        Tile("dashboard_updates", AppResources.Updates, _newUpdates, typeof(UpdateView), AppResources.Updates),
+                        Tile("dashboard_absences", AppResources.Absences, null, typeof(AbsencesView), AppResources.Absences)
                     }
                 }
             };
         }
 
+        private AppointmentBase _vacation;
+
         /// <summary>
-        /// A tile with its heading and text; a tap sends the menu message that opens its area.
+        /// A tile with its heading and text; a tap opens its tab (the calendar at the appointment's
+        /// date) and sends the menu message that marks it in the drawer.
         /// </summary>
-        private static View Tile(string styleId, string heading, Label text, string menuMessage)
+        private View Tile(string styleId, string heading, Label text, Type tab, string menuMessage, Func<AppointmentBase> appointment = null)
         {
             var tile = new StackLayout { StyleId = styleId, AutomationId = styleId, Padding = 10 };
             tile.Children.Add(new Label { Text = heading, FontAttributes = FontAttributes.Bold });
             if (text != null)
                 tile.Children.Add(text);
             var tap = new TapGestureRecognizer();
-            tap.Tapped += (s, e) => MessagingCenter.Send(Application.Current, menuMessage, true);
+            tap.Tapped += (s, e) =>
+            {
+                _parent.SwitchContentView(tab, menuMessage, appointment?.Invoke()?.From);
+                MessagingCenter.Send(Application.Current, menuMessage, true);
+            };
             tile.GestureRecognizers.Add(tap);
             return new Frame { Content = tile, Margin = new Thickness(0, 0, 0, 10) };
         }
@@ -98,7 +108,8 @@ namespace Education.Views
             {
                 _nextEvent.Text = Describe(DataUiManager.Instance.NextEvent, AppResources.NoDatesPlanned);
                 _nextOperation.Text = Describe(DataUiManager.Instance.NextOperation, AppResources.NoOperationPlanned);
-                _nextVacation.Text = Describe(appointments.FirstOrDefault(a => a.Type == AppointmentType.Vacation), AppResources.no_vacation_planned);
+                _vacation = appointments.FirstOrDefault(a => a.Type == AppointmentType.Vacation);
+                _nextVacation.Text = Describe(_vacation, AppResources.no_vacation_planned);
                 _newMessages.Text = unread == 0 ? AppResources.no_messages : $"{unread} {AppResources.NewMessages}";
                 _newUpdates.Text = updates == 0 ? AppResources.no_updates : $"{updates} {AppResources.NewUpdates}";
             });

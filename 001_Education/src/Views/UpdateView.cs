@@ -49,12 +49,21 @@ namespace Education.Views
             if (entry == null)
                 return;
             if (entry.Type == UserLogEntryType.Message)
+            {
+                _parent.SwitchContentView(typeof(MessageView), AppResources.Messages);
                 MessagingCenter.Send(Application.Current, AppResources.Messages, true);
+            }
             else if (entry.Type == UserLogEntryType.Absence)
+            {
+                _parent.SwitchContentView(typeof(AbsencesView), AppResources.Absences);
                 MessagingCenter.Send(Application.Current, AppResources.Absences, true);
+            }
             else
+            {
                 _parent.SwitchContentView(typeof(CalendarView), AppResources.Calendar,
                     entry.AnchorDate == DateTime.MinValue ? entry.Created : entry.AnchorDate);
+                MessagingCenter.Send(Application.Current, AppResources.Calendar, true);
+            }
         }
 
         public override async void OnResume()
