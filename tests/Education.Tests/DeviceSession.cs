@@ -26,7 +26,13 @@ namespace Education.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             });
-            _process.ErrorDataReceived += (s, e) => { };
+            Directory.CreateDirectory(DataFolder);
+            var log = Path.Combine(DataFolder, "host.log");
+            _process.ErrorDataReceived += (s, e) =>
+            {
+                lock (_process)
+                    File.AppendAllText(log, e.Data + "\n");
+            };
             _process.BeginErrorReadLine();
             Screen = ReadScreen();
         }

@@ -68,5 +68,23 @@ namespace Education.Tests
             Assert.Contains("Label \"Raum 2.03\" #appointment_event_room", details);
             Assert.Contains("Label \"Petra Lang M.A.\" #appointment_event_lecturerName", details);
         }
+    
+
+        [Fact]
+        public void AbsencesShowByMonthAndLeaveTheOtherAppointmentsInTheChangeLog()
+        {
+            using var device = SignedIn("ecs");
+            device.Send("tap #dashboard_absences");
+
+            var absences = device.WaitFor("Arzttermin");
+            Assert.Contains("#absences_listView_groupHeader", absences);
+            Assert.Contains("Label \"Krankheit\" #absences_listViewEntry_description", absences);
+
+            System.Threading.Thread.Sleep(3000);
+            device.Send("back");
+            device.Send("tap #dashboard_updates");
+            var updates = device.WaitFor("importiert");
+            Assert.DoesNotContain("wurde gelöscht", updates);
+        }
     }
 }

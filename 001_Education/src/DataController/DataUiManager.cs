@@ -514,8 +514,11 @@ namespace Education.DataController
                                     {
                                         try
                                         {
-                                            await DataManagerComp.Instance.CheckPersistAppointmentLog(data, from,
-                                                to, isPushRequest);
+                                            // The log gets the whole calendar of the range, so the
+                                            // other appointments in it are not taken as deleted.
+                                            _ = Task.Run(async () => await DataManagerComp.Instance.CheckPersistAppointmentLog(
+                                                await DataManagerComp.Instance.GetCalendarAppointments(from, to, forceUpdate), from,
+                                                to, isPushRequest));
                                         }
                                         catch (OperationCanceledException ex)
                                         {
