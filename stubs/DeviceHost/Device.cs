@@ -160,6 +160,9 @@ namespace DeviceHost
             lock (_dialogs)
                 foreach (var dialog in _dialogs)
                     text.AppendLine($"{dialog.Kind}: \"{dialog.Text}\" buttons: {string.Join(" | ", dialog.Buttons)}");
+            var window = Xamarin.Essentials.Platform.CurrentActivity?.Window;
+            if (window != null && window.Attributes.ScreenBrightness >= 0)
+                text.AppendLine($"brightness: {window.Attributes.ScreenBrightness.ToString(CultureInfo.InvariantCulture)}");
             foreach (var progress in UserDialogs.ShownProgress)
                 text.AppendLine($"progress: \"{progress.Title}\"");
             foreach (var posted in NotificationManager.Current?.Posted ?? new List<KeyValuePair<int, Notification>>())

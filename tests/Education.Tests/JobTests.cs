@@ -86,5 +86,98 @@ namespace Education.Tests
             var updates = device.WaitFor("importiert");
             Assert.DoesNotContain("wurde gelöscht", updates);
         }
+    
+
+        [Fact]
+        public void ProfileShowsEachFieldInFullAndTheQrCodeBrightlyUntilClosed()
+        {
+            using var device = SignedIn("classic");
+            device.Send("tap #main_page_menu_button");
+            device.Send("tap #main_page_menu_header");
+            var profile = device.WaitFor("#profile_page_place");
+            Assert.Contains("Label \"Berlin\" #profile_page_place", profile);
+
+            var field = device.Send("tap #profile_page_street_grid");
+            Assert.Contains("Label \"Lindenstraße 1\" #profile_popup_item", field);
+            device.Send("back");
+
+            var qrCode = device.Send("tap " + TappableAfter(device.Screen, "QRCode"));
+            Assert.Contains("brightness: 1", qrCode);
+            Assert.Contains("popup:", qrCode);
+            Assert.DoesNotContain("brightness: 1", device.Send("back"));
+        }
+
+        /// <summary>The number of the tappable element printed right after the line that contains the text.</summary>
+        private static string TappableAfter(string screen, string text)
+        {
+            var after = screen.Substring(screen.IndexOf(text));
+            var tappable = after.Substring(after.IndexOf("Tappable") - 6, 6);
+            return tappable.Substring(tappable.IndexOf('[') + 1, tappable.IndexOf(']') - tappable.IndexOf('[') - 1);
+        }
+
+        [Fact]
+        public void SettingsShowAboutAndLogoutClearsTheSessionForTheNextLogin()
+        {
+            using var device = SignedIn("ecs");
+            device.Send("tap #main_page_menu_button");
+            device.Send("tap Mehr");
+
+            var about = device.Send("tap #settings_about");
+            Assert.Contains("page: AboutPage", about);
+            Assert.Contains("API Version: 202005", about);
+            device.Send("back");
+
+            device.Send("tap #settings_logout");
+            device.Send("answer OK");
+            device.WaitFor("page: LoginPage");
+            Assert.Equal("{}", System.IO.File.ReadAllText(System.IO.Path.Combine(device.DataFolder, "SecureStorage", "securestorage.json")));
+
+            device.Login(_fixture.Server("ecs"), "anna.berger", "Start123!");
+            device.WaitFor("#dashboard_messages");
+        }
+
+        [Fact]
+        public void PasswordResetIsSentOnlyForTheUsersMail()
+        {
+            using var device = new DeviceSession();
+            device.Send("back");
+            device.WaitFor("#login_forgotPassword_label");
+            device.Send("tap #login_forgotPassword_label");
+            device.Send("type #inputfield_reset_user anna.berger");
+            device.Send("type #inputfield_reset_server " + _fixture.Server("classic"));
+
+            device.Send("type #inputfield_reset_mail fremd@example.org");
+            Assert.Contains("Bitte überprüfen Sie Ihre Eingabe.", device.Send("tap #reset_send"));
+            device.Send("answer OK");
+
+            device.Send("type #inputfield_reset_mail anna.berger@example.org");
+            Assert.Contains("Das Passwort wurde zurückgesetzt", device.Send("tap #reset_send"));
+        }
+
+        [Fact]
+        public void ChangePasswordPageChecksTheEntriesThenLeadsToTheMainPage()
+        {
+            var server = _fixture.Server("classic", seedFile: _fixture.CopyOfSeed());
+            using var device = new DeviceSession();
+            device.Send("back");
+            device.Login(server, "ben.koch", "Start123!");
+            device.WaitFor("page: ChangePasswordPage");
+            device.Send("type #inputfield_current_password Start123!");
+            device.Send("type #inputfield_new_password Neu456!");
+
+            device.Send("type #inputfield_repeat_password Anders789!");
+            Assert.Contains("Bitte stimmen die eingegebenen Passwörter überein.", device.Send("tap #change_password_save"));
+            device.Send("answer OK");
+
+            device.Send("type #inputfield_repeat_password Neu456!");
+            device.Send("type #inputfield_current_password Falsch1!");
+            Assert.Contains("Das aktuelle Passwort ist nicht korrekt.", device.Send("tap #change_password_save"));
+            device.Send("answer OK");
+
+            device.Send("type #inputfield_current_password Start123!");
+            device.Send("tap #change_password_save");
+            device.Send("answer OK");
+            device.WaitFor("#dashboard_messages");
+        }
     }
 }

@@ -61,6 +61,17 @@ namespace Education.DataController
             return response;
         }
 
+        /// <summary>
+        /// Sends a call with the stored server and token; true when the server accepted it.
+        /// </summary>
+        private async Task<bool> TryCallAsync(HttpMethod method, string path, HttpContent content = null)
+        {
+            var url = CombineUrl(GetApiBase(await GetServerUrlAsync().ConfigureAwait(false)), path);
+            var response = await SendAsync(method, url, await GetTokenAsync().ConfigureAwait(false), content, CallFailed)
+                .ConfigureAwait(false);
+            return response.IsSuccessStatusCode;
+        }
+
         private async Task<T> GetAsync<T>(string path)
         {
             return await ReadJsonAsync<T>(await CallAsync(HttpMethod.Get, path).ConfigureAwait(false)).ConfigureAwait(false);
@@ -97,11 +108,9 @@ namespace Education.DataController
             return GetAsync<IEnumerable<Message>>("messages");
         }
 
-        public async Task<bool> NachrichtAlsGelesenMarkieren(string messageId, string userEskey, bool read)
+        public Task<bool> NachrichtAlsGelesenMarkieren(string messageId, string userEskey, bool read)
         {
-            await CallAsync(HttpMethod.Put, $"messages/{messageId}/read", Json(new { userId = userEskey, read }))
-                .ConfigureAwait(false);
-            return true;
+            return TryCallAsync(HttpMethod.Put, $"messages/{messageId}/read", Json(new { userId = userEskey, read }));
         }
 
         public Task<byte[]> GetMessageAttachment(string messageId, string attachmentKey, CancellationToken cancellationToken)
@@ -323,16 +332,14 @@ namespace Education.DataController
             return GetAsync<string>("push/inspection" + PushQuery(platform, appId, userId, handle));
         }
 
-        public async Task<bool> SendPushRegistrations(string platform, string appId, string userId, string handle)
+        public Task<bool> SendPushRegistrations(string platform, string appId, string userId, string handle)
         {
-            await CallAsync(HttpMethod.Post, "push/registrations", PushRegistration(platform, appId, userId, handle)).ConfigureAwait(false);
-            return true;
+            return TryCallAsync(HttpMethod.Post, "push/registrations", PushRegistration(platform, appId, userId, handle));
         }
 
-        public async Task<bool> SendPushRegistration(string platform, string appId, string userId, string handle)
+        public Task<bool> SendPushRegistration(string platform, string appId, string userId, string handle)
         {
-            await CallAsync(HttpMethod.Post, "push/registration", PushRegistration(platform, appId, userId, handle)).ConfigureAwait(false);
-            return true;
+            return TryCallAsync(HttpMethod.Post, "push/registration", PushRegistration(platform, appId, userId, handle));
         }
 
         public Task<bool> SendPushRegistrationOld(string platform, string appId, string userId, string handle)
@@ -340,10 +347,9 @@ namespace Education.DataController
             return SendPushRegistration(platform, appId, userId, handle);
         }
 
-        public async Task<bool> SendPushDeregistration(string platform, string appId, string userId, string handle)
+        public Task<bool> SendPushDeregistration(string platform, string appId, string userId, string handle)
         {
-            await CallAsync(HttpMethod.Delete, "push/registration" + PushQuery(platform, appId, userId, handle)).ConfigureAwait(false);
-            return true;
+            return TryCallAsync(HttpMethod.Delete, "push/registration" + PushQuery(platform, appId, userId, handle));
         }
 
         #endregion
