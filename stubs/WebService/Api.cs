@@ -286,12 +286,13 @@ public static class Api
 
         data.MapPost("/events/{id:guid}/participation", (HttpContext c, Guid id) =>
         {
+            // Result 0 without text confirms; otherwise the text tells why not.
             if (Find(store, "events", id.ToString()) == null)
-                return Json(new { text = "Die Veranstaltung ist unbekannt.", result = 0 });
+                return Json(new { text = "Your participation could not be registered.", result = 2 });
             var first = store.Participations.TryAdd(User(c).Id + "/" + id, true);
             return Json(first
-                ? new { text = "Ihre Teilnahme wurde bestätigt.", result = 1 }
-                : new { text = "Ihre Teilnahme war bereits bestätigt.", result = 2 });
+                ? new { text = "", result = 0 }
+                : new { text = "Your participation has already been registered.", result = 1 });
         });
         data.MapGet("/options/showusercode", () => Json(store.Data.Raw["options"]["showUserCode"]));
         data.MapGet("/options/confirmparticipation", () => Json(store.Data.Raw["options"]["confirmParticipation"]));
