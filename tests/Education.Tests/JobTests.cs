@@ -179,5 +179,30 @@ namespace Education.Tests
             device.Send("answer OK");
             device.WaitFor("#dashboard_messages");
         }
+    
+
+        [Fact]
+        public void FromAnOperationTheTrainerAndTheFacilityHandTheirContactsToTheDevice()
+        {
+            using var device = SignedIn("ecs");
+            device.Send("tap #dashboard_next_operation");
+            device.WaitFor("Praxiseinsatz Innere Medizin");
+            device.Send("tap \"Praxiseinsatz Innere Medizin\"");
+            device.WaitFor("#appointment_Operation_responsible");
+
+            device.Send("tap #appointment_Operation_responsible");
+            device.WaitFor("#trainer_phone");
+            Assert.Contains("Label \"+49 30 9876501\" #profile_popup_item", device.Send("tap #trainer_phone_grid"));
+            Assert.Contains("opened: tel:+49 30 9876501", device.Send("tap #profile_popup_item"));
+            device.Send("back");
+            device.Send("tap #trainer_mail_grid");
+            Assert.Contains("opened: mailto:martin.schulz@example.org", device.Send("tap #profile_popup_item"));
+            device.Send("back");
+            device.Send("back");
+
+            device.Send("tap #appointment_Operation_institution");
+            device.WaitFor("Klinikweg 10");
+            Assert.Contains("opened: geo:0,0?q=Klinikweg 10%2C 10178 Berlin", device.Send("tap #map_show_route"));
+        }
     }
 }
