@@ -15,11 +15,11 @@ namespace Education.Tests
             _fixture = fixture;
         }
 
-        private DeviceSession SignedIn(string generation, string user = "anna.berger")
+        private DeviceSession SignedIn(string generation, string server = null)
         {
             var device = new DeviceSession();
             device.Send("back");
-            device.Login(_fixture.Server(generation), user, "Start123!");
+            device.Login(server ?? _fixture.Server(generation), "anna.berger", "Start123!");
             device.WaitFor("#dashboard_messages");
             return device;
         }
@@ -203,6 +203,22 @@ namespace Education.Tests
             device.Send("tap #appointment_Operation_institution");
             device.WaitFor("Klinikweg 10");
             Assert.Contains("opened: geo:0,0?q=Klinikweg 10%2C 10178 Berlin", device.Send("tap #map_show_route"));
+        }
+
+        [Fact]
+        public void NewAbsenceWithoutAReasonShowsTheHintAndSendsNothing()
+        {
+            using var device = SignedIn("classic", _fixture.Server("classic", seedFile: _fixture.CopyOfSeed()));
+            device.Send("tap #dashboard_absences");
+            device.WaitFor("Arzttermin");
+            device.Send("pull #absences_listViewEntry");
+            device.Send("tap neu");
+
+            Assert.Contains("Bitte geben Sie den Grund an.", device.Send("tap Sichern"));
+            device.Send("tap OK");
+            device.Send("tap Abbrechen");
+
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(device.WaitFor("Arzttermin"), "#absences_listViewEntry_date").Count);
         }
     }
 }
