@@ -1,5 +1,6 @@
 // Stand-in for Plugin.Media: the photo comes from the device's camera or gallery, which the
-// device host supplies as a file.
+// device host supplies as a file; as the plugin does, it is copied into the app's own storage
+// (the options' directory and name), and the app gets that copy.
 using System.IO;
 using System.Threading.Tasks;
 using DeviceStandIn;
@@ -60,14 +61,21 @@ namespace Plugin.Media
 
     internal class DeviceMedia : IMedia
     {
-        private static async Task<MediaFile> Get(string source)
+        private static async Task<MediaFile> Get(string source, StoreCameraMediaOptions options)
         {
             var path = DeviceHook.GetPhoto == null ? null : await DeviceHook.GetPhoto(source);
-            return path == null ? null : new MediaFile(path);
+            if (path == null)
+                return null;
+            var folder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData,
+                System.Environment.SpecialFolderOption.Create), "Pictures", options?.Directory ?? string.Empty);
+            Directory.CreateDirectory(folder);
+            var copy = System.IO.Path.Combine(folder, options?.Name ?? System.IO.Path.GetFileName(path));
+            File.Copy(path, copy, true);
+            return new MediaFile(copy);
         }
 
-        public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) => Get("camera");
+        public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) => Get("camera", options);
 
-        public Task<MediaFile> PickPhotoAsync() => Get("gallery");
+        public Task<MediaFile> PickPhotoAsync() => Get("gallery", null);
     }
 }

@@ -135,7 +135,17 @@ namespace Syncfusion.XForms.ComboBox
         public IEnumerable DataSource
         {
             get => ItemsSource;
-            set => ItemsSource = value?.Cast<object>().ToList();
+            set => ItemsSource = value == null ? null : new ByReference(value.Cast<object>());
+        }
+
+        /// <summary>The items, found by reference: the selected item stays the one picked even when items are equal.</summary>
+        private class ByReference : System.Collections.Generic.List<object>, IList
+        {
+            public ByReference(System.Collections.Generic.IEnumerable<object> items) : base(items)
+            {
+            }
+
+            int IList.IndexOf(object value) => FindIndex(item => ReferenceEquals(item, value));
         }
 
         public string DisplayMemberPath

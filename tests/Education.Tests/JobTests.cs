@@ -206,7 +206,7 @@ namespace Education.Tests
         }
 
         [Fact]
-        public void NewAbsenceWithoutAReasonShowsTheHintAndSendsNothing()
+        public void NewAbsenceNeedsAReasonAndIsSentWithItsCertificatePhoto()
         {
             using var device = SignedIn("classic", _fixture.Server("classic", seedFile: _fixture.CopyOfSeed()));
             device.Send("tap #dashboard_absences");
@@ -216,9 +216,23 @@ namespace Education.Tests
 
             Assert.Contains("Bitte geben Sie den Grund an.", device.Send("tap Sichern"));
             device.Send("tap OK");
-            device.Send("tap Abbrechen");
 
-            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(device.WaitFor("Arzttermin"), "#absences_listViewEntry_date").Count);
+            var day = System.DateTime.Today.AddDays(1 - System.DateTime.Today.Day).AddDays(20);
+            device.Send("pick #popupLayout_repeatComboBox Arzttermin");
+            device.Send("type #datepicker_popupLayout_appointmentBeginDatePicker " + day.ToString("yyyy-MM-dd"));
+            device.Send("tap #popupLayout_certificate");
+            device.Send("tap \"Foto aufnehmen\"");
+            device.Send("answer Allow");
+            device.Send("answer Allow");
+            device.WaitFor("photo: \"camera\"");
+            var photo = System.IO.Path.Combine(device.DataFolder, "attest.png");
+            using (var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgb24>(40, 30))
+                SixLabors.ImageSharp.ImageExtensions.SaveAsPng(image, photo);
+            device.Send("photo " + photo);
+            device.Send("tap Sichern");
+
+            var list = device.WaitFor(day.ToString("dd/MM"));
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(list, "#absences_listViewEntry_date").Count);
         }
     }
 }
