@@ -234,5 +234,25 @@ namespace Education.Tests
             var list = device.WaitFor(day.ToString("dd/MM"));
             Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(list, "#absences_listViewEntry_date").Count);
         }
+    
+
+        [Fact]
+        public void AChangeOnTheServerShowsInTheUpdatesAndOpensWhatItAnchors()
+        {
+            var seed = _fixture.CopyOfSeed();
+            using var device = SignedIn("ecs", _fixture.Server("ecs", seedFile: seed));
+            System.Threading.Thread.Sleep(3000);
+            System.IO.File.WriteAllText(seed, System.IO.File.ReadAllText(seed).Replace("\"Willkommen\"", "\"Herzlich willkommen\""));
+
+            device.Send("tap #dashboard_messages");
+            device.WaitFor("Herzlich willkommen");
+            System.Threading.Thread.Sleep(3000);
+            device.Send("back");
+            device.Send("tap #dashboard_updates");
+            device.WaitFor("Eine Mitteilung wurde geändert.");
+
+            var messages = device.Send("tap \"Eine Mitteilung wurde geändert.\"");
+            Assert.Contains("Label \"Mitteilungen\" #main_page_title", messages);
+        }
     }
 }
