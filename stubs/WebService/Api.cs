@@ -305,7 +305,10 @@ public static class Api
         data.MapGet("/facilities/{id}", (string id) => Find(store, "facilities", id) is { } facility
             ? Json(Render(store, facility, FacilityNames)) : Results.NotFound());
 
-        IResult ImageOf(string contactId) => Image(store, contactId) is { } image ? Results.Bytes(image, "image/png") : Results.NotFound();
+        // A contact without a picture: the ECS generation answers with an empty body, the classic
+        // one with 404.
+        IResult ImageOf(string contactId) => Image(store, contactId) is { } image ? Results.Bytes(image, "image/png")
+            : store.Ecs ? Results.Bytes(Array.Empty<byte>(), "image/png") : Results.NotFound();
         data.MapGet("/contact/profileimage", (HttpContext c) => ImageOf(User(c).ContactId));
         data.MapGet("/contacts/{id}/profileimage", (string id) => ImageOf(id));
         data.MapGet("/Kontakt/{id}/Bild", (string id) => ImageOf(id));

@@ -254,5 +254,63 @@ namespace Education.Tests
             var messages = device.Send("tap \"Eine Mitteilung wurde geändert.\"");
             Assert.Contains("Label \"Mitteilungen\" #main_page_title", messages);
         }
+    
+
+        [Fact]
+        public void ProfilePictureIsTakenSentAndDeletedAndTheHeaderFollows()
+        {
+            using var device = SignedIn("ecs", _fixture.Server("ecs", seedFile: _fixture.CopyOfSeed()));
+            device.Send("tap #main_page_menu_button");
+            Assert.DoesNotContain("    [2] Image", device.Screen);
+            device.Send("tap #main_page_menu_header");
+            device.WaitFor("#profile_page_editIimage");
+            device.Send("tap #profile_page_editIimage");
+            var photo = System.IO.Path.Combine(device.DataFolder, "me.png");
+            using (var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgb24>(40, 40))
+                SixLabors.ImageSharp.ImageExtensions.SaveAsPng(image, photo);
+
+            device.Send("tap #profile_image_take");
+            device.Send("photo " + photo);
+            Assert.Contains("Die Änderung wurde gespeichert", device.WaitFor("alert:"));
+            device.Send("answer OK");
+            device.Send("back");
+            device.Send("back");
+            Assert.Contains("    [2] Image", device.Send("tap #main_page_menu_button"));
+
+            device.Send("tap #main_page_menu_header");
+            device.WaitFor("#profile_page_editIimage");
+            device.Send("tap #profile_page_editIimage");
+            Assert.Contains("Das Foto wurde gelöscht.", device.Send("tap #profile_image_delete"));
+            device.Send("answer OK");
+            device.Send("back");
+            device.Send("back");
+            Assert.DoesNotContain("    [2] Image", device.Send("tap #main_page_menu_button"));
+        }
+    
+
+        [Fact]
+        public void ChangeMailPageChecksTheEntriesThenLeadsToTheMainPage()
+        {
+            using var device = new DeviceSession();
+            device.Send("back");
+            device.Login(_fixture.Server("ecs", seedFile: _fixture.CopyOfSeed()), "clara.wolf", "Start123!");
+            device.WaitFor("page: ChangeMailPage");
+            device.Send("type #inputfield_new_mail clara.wolf@example.org");
+            device.Send("type #inputfield_mail_password Start123!");
+
+            device.Send("type #inputfield_repeat_mail clara@example.org");
+            Assert.Contains("Die Verifizierungs-E-Mails sind nicht identisch.", device.Send("tap #change_mail_save"));
+            device.Send("answer OK");
+
+            device.Send("type #inputfield_repeat_mail clara.wolf@example.org");
+            device.Send("type #inputfield_mail_password Falsch1!");
+            Assert.Contains("Das Passwort ist nicht korrekt.", device.Send("tap #change_mail_save"));
+            device.Send("answer OK");
+
+            device.Send("type #inputfield_mail_password Start123!");
+            device.Send("tap #change_mail_save");
+            device.Send("answer OK");
+            device.WaitFor("#dashboard_messages");
+        }
     }
 }
