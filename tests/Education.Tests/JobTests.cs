@@ -312,5 +312,42 @@ namespace Education.Tests
             device.Send("answer OK");
             device.WaitFor("#dashboard_messages");
         }
+    
+
+        [Fact]
+        public void TappingACalendarAbsenceOpensItsDetails()
+        {
+            using var device = SignedIn("ecs");
+            device.Send("tap #dashboard_next_event");
+            device.WaitFor("Arzttermin");
+
+            var details = device.Send("tap \"Arzttermin\"");
+
+            Assert.Contains("page: AppointmentDetailPageAbsence", details);
+            Assert.Contains("Label \"Arzttermin\" #appointment_absence_subject", details);
+            Assert.Contains("'08:00'", details);
+        }
+
+        [Fact]
+        public void SettingsSendATestPushAndCleanUpTheAttachments()
+        {
+            using var device = SignedIn("classic");
+            device.Send("tap #dashboard_messages");
+            device.WaitFor("Stundenplan");
+            device.Send("tap Stundenplan");
+            device.Send("tap #message_attachment");
+            device.Send("back");
+            device.Send("tap #main_page_menu_button");
+            Assert.Contains("Label \"0.05 KB\"", device.Send("tap Mehr"));
+
+            Assert.Contains("alert: \"Testbenachrichtigung\" \"E2101\"", device.Send("tap #settings_test_push"));
+            device.Send("answer OK");
+
+            device.Send("type #settings_by_days 0");
+            Assert.Contains("Ihre Anlagen wurden gelöscht", device.Send("tap #settings_cleanup"));
+            device.Send("answer OK");
+            Assert.Contains("Label \"0.00 KB\"", device.Screen);
+            Assert.Empty(System.IO.Directory.GetFiles(System.IO.Path.Combine(device.DataFolder, "files")));
+        }
     }
 }

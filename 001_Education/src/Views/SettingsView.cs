@@ -72,7 +72,7 @@ namespace Education.Views
         private void ShowStorage()
         {
             var bytes = FileStorage.GetFilesInfo().Values.Sum();
-            _usedStorage.Text = $"{bytes / 1024.0:0.0} KB";
+            _usedStorage.Text = $"{bytes / 1024.0:0.00} KB";
         }
 
         private async void Cleanup()
