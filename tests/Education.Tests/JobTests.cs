@@ -349,5 +349,21 @@ namespace Education.Tests
             Assert.Contains("Label \"0.00 KB\"", device.Screen);
             Assert.Empty(System.IO.Directory.GetFiles(System.IO.Path.Combine(device.DataFolder, "files")));
         }
+    
+
+        [Fact]
+        public void LoadMoreShowsAbsencesBeyondTheFirstYear()
+        {
+            var seed = _fixture.CopyOfSeed();
+            System.IO.File.WriteAllText(seed, System.IO.File.ReadAllText(seed).Replace("\"absences\": [",
+                "\"absences\": [ {\"id\": \"9a8b7c6d-5e4f-4a3b-8c2d-1e0f00000039\", \"month\": 15, \"day\": 5, \"from\": \"00:00\", \"to\": \"00:00\", \"isAllDay\": true, \"reasonId\": 3},"));
+            using var device = SignedIn("classic", _fixture.Server("classic", seedFile: seed));
+            device.Send("tap #dashboard_absences");
+            Assert.DoesNotContain("Familiäre Gründe", device.WaitFor("Arzttermin"));
+
+            device.Send("tap \"…\"");
+
+            device.WaitFor("Familiäre Gründe");
+        }
     }
 }
