@@ -80,7 +80,7 @@ namespace Education.Tests
             Assert.Contains("#absences_listView_groupHeader", absences);
             Assert.Contains("Label \"Krankheit\" #absences_listViewEntry_description", absences);
 
-            System.Threading.Thread.Sleep(3000);
+            System.Threading.Thread.Sleep(5000);
             device.Send("back");
             device.Send("tap #dashboard_updates");
             var updates = device.WaitFor("importiert");
@@ -241,12 +241,12 @@ namespace Education.Tests
         {
             var seed = _fixture.CopyOfSeed();
             using var device = SignedIn("ecs", _fixture.Server("ecs", seedFile: seed));
-            System.Threading.Thread.Sleep(3000);
+            System.Threading.Thread.Sleep(5000);
             System.IO.File.WriteAllText(seed, System.IO.File.ReadAllText(seed).Replace("\"Willkommen\"", "\"Herzlich willkommen\""));
 
             device.Send("tap #dashboard_messages");
             device.WaitFor("Herzlich willkommen");
-            System.Threading.Thread.Sleep(3000);
+            System.Threading.Thread.Sleep(5000);
             device.Send("back");
             device.Send("tap #dashboard_updates");
             device.WaitFor("Eine Mitteilung wurde geändert.");

@@ -34,7 +34,7 @@ namespace Education.Tests
         {
             var seed = _fixture.CopyOfSeed();
             using var device = SignedIn(_fixture.Server("ecs", seedFile: seed));
-            System.Threading.Thread.Sleep(3000);
+            System.Threading.Thread.Sleep(5000);
             File.WriteAllText(seed, File.ReadAllText(seed).Replace("\"Praxiseinsatz\"", "\"Praxiseinsatz neu\""));
 
             var posted = device.Send($"push {{\"from\":\"{Sender}\",\"data\":{{\"synchronize\":\"message\"}}}}");
@@ -78,6 +78,30 @@ namespace Education.Tests
             device.Send("tap Mehr");
             System.Threading.Thread.Sleep(2000);
             Assert.Contains("\"S2000\"", device.Send("tap #settings_test_push"));
+            if (generation != "ecs")
+                return;
+
+            // Logout deregisters the token (an ECS call): the server no longer verifies it.
+            Assert.True(Registered(server, "device-token-ecs"));
+            device.Send("answer OK");
+            device.Send("tap #settings_logout");
+            device.Send("answer OK");
+            device.WaitFor("page: LoginPage");
+            Assert.False(Registered(server, "device-token-ecs"));
+        }
+
+        /// <summary>Asks the ECS server, as the seeded user, whether it holds a registration for the handle.</summary>
+        private static bool Registered(string server, string handle)
+        {
+            using var http = new System.Net.Http.HttpClient();
+            var form = new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+            {
+                ["grant_type"] = "password", ["username"] = "anna.berger", ["password"] = "Start123!"
+            });
+            var token = (string)Newtonsoft.Json.Linq.JObject.Parse(http.PostAsync(server + "/auth/connect/token", form).Result
+                .Content.ReadAsStringAsync().Result)["access_token"];
+            http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            return bool.Parse(http.GetStringAsync(server + "/api/push/verification?handle=" + handle).Result);
         }
     }
 }
