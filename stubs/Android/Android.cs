@@ -185,8 +185,6 @@ namespace Android.Content
         }
 
         public string GetStringExtra(string name) => _extras.TryGetValue(name, out var value) ? value : null;
-
-        public IReadOnlyDictionary<string, string> Extras => _extras;
     }
 
     public class ContentResolver
@@ -382,8 +380,6 @@ namespace Android.App
             activity.OnResume();
             return activity;
         }
-
-        public static void Pause(Activity activity) => activity.OnPause();
     }
 
     public class Service : Android.Content.ContextWrapper

@@ -49,16 +49,25 @@ namespace Education.DataController
         }
 
         /// <summary>
+        /// Sends a call with the given server and token and returns the successful reply.
+        /// </summary>
+        private async Task<HttpResponseMessage> CallToAsync(HttpMethod method, string serverUrl, string path, string authToken,
+            HttpContent content = null, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            var response = await SendAsync(method, CombineUrl(GetApiBase(serverUrl), path), authToken, content, CallFailed,
+                cancellationToken: cancellationToken).ConfigureAwait(false);
+            EnsureSuccess(response, CallFailed);
+            return response;
+        }
+
+        /// <summary>
         /// Sends a call with the stored server and token and returns the successful reply.
         /// </summary>
         private async Task<HttpResponseMessage> CallAsync(HttpMethod method, string path, HttpContent content = null,
             CancellationToken cancellationToken = default(CancellationToken))
         {
-            var url = CombineUrl(GetApiBase(await GetServerUrlAsync().ConfigureAwait(false)), path);
-            var response = await SendAsync(method, url, await GetTokenAsync().ConfigureAwait(false), content, CallFailed,
-                cancellationToken: cancellationToken).ConfigureAwait(false);
-            EnsureSuccess(response, CallFailed);
-            return response;
+            return await CallToAsync(method, await GetServerUrlAsync().ConfigureAwait(false), path,
+                await GetTokenAsync().ConfigureAwait(false), content, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -66,10 +75,8 @@ namespace Education.DataController
         /// </summary>
         private async Task<bool> TryCallAsync(HttpMethod method, string path, HttpContent content = null)
         {
-            var url = CombineUrl(GetApiBase(await GetServerUrlAsync().ConfigureAwait(false)), path);
-            var response = await SendAsync(method, url, await GetTokenAsync().ConfigureAwait(false), content, CallFailed)
-                .ConfigureAwait(false);
-            return response.IsSuccessStatusCode;
+            return await SendToAsync(method, await GetServerUrlAsync().ConfigureAwait(false), path,
+                await GetTokenAsync().ConfigureAwait(false), content).ConfigureAwait(false);
         }
 
         private async Task<T> GetAsync<T>(string path)
@@ -89,10 +96,8 @@ namespace Education.DataController
 
         private async Task<T> GetFromAsync<T>(string serverUrl, string path, string authToken)
         {
-            var response = await SendAsync(HttpMethod.Get, CombineUrl(GetApiBase(serverUrl), path), authToken, null, CallFailed)
+            return await ReadJsonAsync<T>(await CallToAsync(HttpMethod.Get, serverUrl, path, authToken).ConfigureAwait(false))
                 .ConfigureAwait(false);
-            EnsureSuccess(response, CallFailed);
-            return await ReadJsonAsync<T>(response).ConfigureAwait(false);
         }
 
         private async Task<byte[]> GetBytesAsync(string path, CancellationToken cancellationToken = default(CancellationToken))
@@ -316,10 +321,8 @@ namespace Education.DataController
 
         private async Task<string> PostForCodeAsync(string serverUrl, string path, string token, HttpContent content)
         {
-            var response = await SendAsync(HttpMethod.Post, CombineUrl(GetApiBase(serverUrl), path), token, content, CallFailed)
+            return await ReadJsonAsync<string>(await CallToAsync(HttpMethod.Post, serverUrl, path, token, content).ConfigureAwait(false))
                 .ConfigureAwait(false);
-            EnsureSuccess(response, CallFailed);
-            return await ReadJsonAsync<string>(response).ConfigureAwait(false);
         }
 
         public Task<bool> GetPushVerification(string platform, string appId, string userId, string handle)
