@@ -328,6 +328,23 @@ namespace Education.Tests
             Assert.Contains("'08:00'", details);
         }
 
+        [Theory]
+        [InlineData("classic")]
+        [InlineData("ecs")]
+        public void TappingAPracticalTrainingUnitOpensItsDetails(string generation)
+        {
+            using var device = SignedIn(generation);
+            device.Send("tap #main_page_menu_button");
+            device.Send("tap Kalender");
+            device.WaitFor("Anleitung Verbandswechsel");
+
+            var details = device.Send("tap \"Anleitung Verbandswechsel\"");
+
+            Assert.Contains("page: AppointmentDetailPagePracticalTrainingUnit", details);
+            Assert.Contains("Label \"Dr. Martin Schulz\" #appointment_practicalTrainingUnit_instructors", details);
+            Assert.Contains("Label \"1.7\" #appointment_practicalTrainingUnit_mark", details);
+        }
+
         [Fact]
         public void SettingsSendATestPushAndCleanUpTheAttachments()
         {

@@ -82,6 +82,8 @@ namespace Education.Views
                 page = new AppointmentDetailPageOperation(appointment);
             else if (appointment.Type == AppointmentType.Absence)
                 page = new AppointmentDetailPageAbsence(appointment);
+            else if (appointment.Type == AppointmentType.PracticalTrainingUnit)
+                page = new AppointmentDetailPagePracticalTrainingUnit(appointment);
             if (page != null)
                 Navigation.PushAsync(page);
         }
