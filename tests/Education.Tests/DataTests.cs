@@ -100,6 +100,12 @@ namespace Education.Tests
             var changed = (await DataUiManager.Instance.GetUserLogEntries()).First();
             Assert.Equal((UserLogEntryType.Message, UserLogEntryAction.Updated), (changed.Type, changed.Action));
             Assert.Equal("3c4d5e6f-7a8b-4c9d-9e0f-1a2b3c4d0001", changed.Anchor);
+
+            File.WriteAllText(seed, File.ReadAllText(seed).Replace("\"messages\": [", "\"messages\": [ {\"id\": \"3c4d5e6f-7a8b-4c9d-9e0f-1a2b3c4d0009\", \"subject\": \"Prüfungstermine\", \"content\": \"x\", \"isPublic\": true, \"daysAgo\": 0, \"attachments\": []},"));
+            await Data.CheckPersistMessageLog(await Data.GetMessages(true));
+
+            var added = (await DataUiManager.Instance.GetUserLogEntries()).First();
+            Assert.Equal("Neue Mitteilung wurde importiert 'Prüfungstermine'", added.MessagesKeyValue["new"]);
         }
 
         [Fact]

@@ -1107,6 +1107,7 @@ namespace Education.DataController
                 _isCheckPersistMessageLogRunning = true;
                 List<string> newMessages = new List<string>();
                 int persistMessageLogCount = 0;
+                string importedSubject = null;
 
                 if (null != remoteMessages)
                 {
@@ -1184,7 +1185,7 @@ namespace Education.DataController
                             // track actual insert
                             await BlobCache.UserAccount.InsertObject<PersistMessageLogEntry>(remoteMessage.Key,
                                 new PersistMessageLogEntry { Created = DateTime.Now, Message = remoteMessage });
-                            newMessages.Add(remoteMessage.Subject);
+                            newMessages.Add(importedSubject = remoteMessage.Subject);
                             persistMessageLogCount += 1;
                         }
                     }
@@ -1195,7 +1196,7 @@ namespace Education.DataController
                             await
                                 BlobCache.UserAccount.InsertObject<PersistMessageLogEntry>(remoteMessage.Key,
                                     new PersistMessageLogEntry { Created = DateTime.Now, Message = remoteMessage });
-                            newMessages.Add(remoteMessage.Subject);
+                            newMessages.Add(importedSubject = remoteMessage.Subject);
                             persistMessageLogCount += 1;
                         }
                     }
@@ -1213,7 +1214,7 @@ namespace Education.DataController
 
                         if (persistMessageLogCount == 1)
                         {
-                            userLogEntryMessage.MessagesKeyValue.Add("new", AppResources.message_imported);
+                            userLogEntryMessage.MessagesKeyValue.Add("new", String.Format(AppResources.message_imported, importedSubject));
                         }
                         else
                         {
