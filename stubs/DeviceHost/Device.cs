@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using CarouselView.FormsPlugin.Abstractions;
 using Android.App;
 using Firebase.Iid;
 using Firebase.Messaging;
@@ -230,6 +231,7 @@ namespace DeviceHost
                 case DatePicker date: return "DatePicker " + date.Date.ToString("yyyy-MM-dd") + disabled;
                 case TimePicker time: return "TimePicker " + time.Time.ToString(@"hh\:mm") + disabled;
                 case SfBarcode barcode: return "QRCode " + Quote(barcode.Text);
+                case CarouselViewControl carousel: return $"Carousel slide {carousel.Position + 1} of {carousel.Count}";
                 case ZXingScannerView _: return "Scanner";
                 case WebView web: return "WebView " + Quote(TextOf(web));
                 case Image image when image.Source is FileImageSource file: return "Image " + Quote(file.File);
@@ -277,6 +279,7 @@ namespace DeviceHost
                     case "photo": Answer(null, rest); break;
                     case "back": Back(); break;
                     case "pull": OnUi(() => (Find(rest) is Element e ? Ancestor<SfPullToRefresh>(e) : null)?.Pull()); break;
+                    case "swipe": Swipe(rest); break;
                     case "scan": Scan(rest); break;
                     case "push": Push(rest); break;
                     case "token": Token(rest); break;
@@ -291,7 +294,7 @@ namespace DeviceHost
             Print();
         }
 
-        private const string Help = "commands: screen, wait TEXT [SECONDS], tap X, type X TEXT, pick X ITEM, answer BUTTON, photo FILE, back, pull X, scan FILE, push JSON, token TOKEN, notification ID, quit (X: number, #StyleId or \"text\")";
+        private const string Help = "commands: screen, wait TEXT [SECONDS], tap X, type X TEXT, pick X ITEM, answer BUTTON, photo FILE, back, pull X, swipe X left|right, scan FILE, push JSON, token TOKEN, notification ID, quit (X: number, #StyleId or \"text\")";
 
         private static T Ancestor<T>(Element element) where T : Element
         {
@@ -422,6 +425,16 @@ namespace DeviceHost
                     return;
                 if (page?.Navigation.NavigationStack.Count > 1)
                     page.Navigation.PopAsync();
+            });
+        }
+
+        private void Swipe(string rest)
+        {
+            var (target, direction) = Split(rest);
+            OnUi(() =>
+            {
+                var carousel = (Find(target) is Element e ? Ancestor<CarouselViewControl>(e) : null) ?? throw new Exception("no carousel: " + target);
+                carousel.Swipe(direction == "left");
             });
         }
 

@@ -1,5 +1,7 @@
 // Stand-in for CarouselView.FormsPlugin's CarouselViewControl: shows the page of its items at
-// Position through the item template; moving the position shows another page.
+// Position through the item template; moving the position shows another page, and a swipe moves
+// it one page on within the items.
+using System;
 using System.Collections;
 using System.Linq;
 using Xamarin.Forms;
@@ -32,6 +34,12 @@ namespace CarouselView.FormsPlugin.Abstractions
 
         /// <summary>The number of pages.</summary>
         public int Count => ItemsSource?.Cast<object>().Count() ?? 0;
+
+        /// <summary>A swipe to the left shows the next page, to the right the previous one.</summary>
+        public void Swipe(bool left)
+        {
+            Position = Math.Max(0, Math.Min(Count - 1, Position + (left ? 1 : -1)));
+        }
 
         private void Update()
         {

@@ -20,6 +20,10 @@ namespace Education.Tests
         {
             using var device = new DeviceSession();
             device.WaitFor("page: InfoPage");
+            device.Send("swipe #intro_carousel left");
+            var last = device.Send("swipe #intro_carousel left");
+            Assert.Contains("Carousel slide 3 of 3", last);
+            Assert.Contains("Label \"Über EDUCATION APP\" #intro_grid_three_label_one", last);
 
             device.Send("back");
 
