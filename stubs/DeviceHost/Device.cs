@@ -438,12 +438,15 @@ namespace DeviceHost
             });
         }
 
+        /// <summary>The camera sees the image for two frames in a row, before anything the first one starts has run.</summary>
         private void Scan(string file)
         {
             OnUi(() =>
             {
                 var scanner = _numbered.OfType<ZXingScannerView>().FirstOrDefault() ?? throw new Exception("no scanner on the screen");
-                if (!scanner.Scan(file.Trim('"')))
+                var found = scanner.Scan(file.Trim('"'));
+                scanner.Scan(file.Trim('"'));
+                if (!found)
                     Console.WriteLine("scanner: no code found");
             });
         }

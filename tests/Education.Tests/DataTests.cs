@@ -109,6 +109,17 @@ namespace Education.Tests
         }
 
         [Fact]
+        public async Task EqualAppointmentsLoadedTwiceCountOnceInASet()
+        {
+            await WebServiceFixture.LoginAsync(_fixture.Server("ecs"), "anna.berger", "Start123!");
+            var first = (await Data.GetCalendarAppointments(From, To, true)).ToList();
+            var second = (await Data.GetCalendarAppointments(From, To, true)).ToList();
+
+            Assert.Equal(first.Count, new HashSet<AppointmentBase>(first.Concat(second)).Count);
+            Assert.Equal(first.Count, new HashSet<object>(first.Concat(second).Select(a => a.Data)).Count);
+        }
+
+        [Fact]
         public async Task CachedDataComesFirstAndIsRefetchedOnlyWhenThePredicateSays()
         {
             var seed = _fixture.CopyOfSeed();

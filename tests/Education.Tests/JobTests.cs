@@ -36,6 +36,9 @@ namespace Education.Tests
 
             var dashboard = device.Send("back");
             Assert.Contains("Label \"Übersicht\" #main_page_title", dashboard);
+
+            device.Send("tap #main_page_menu_button");
+            Assert.Contains("#main_page_qrcode", device.Send("tap Übersicht"));
         }
 
         [Fact]
@@ -206,7 +209,7 @@ namespace Education.Tests
         }
 
         [Fact]
-        public void NewAbsenceNeedsAReasonAndIsSentWithItsCertificatePhoto()
+        public void NewAbsenceNeedsAReasonKeepsATimedOneToOneDayAndIsSentWithItsCertificatePhoto()
         {
             using var device = SignedIn("classic", _fixture.Server("classic", seedFile: _fixture.CopyOfSeed()));
             device.Send("tap #dashboard_absences");
@@ -217,6 +220,12 @@ namespace Education.Tests
             Assert.Contains("Bitte geben Sie den Grund an.", device.Send("tap Sichern"));
             device.Send("tap OK");
 
+            device.Send("tap #switch_allday");
+            var earlier = System.DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
+            Assert.Contains("DatePicker " + earlier + " (disabled) #datepicker_popupLayout_appointmentEndDatePicker",
+                device.Send("type #datepicker_popupLayout_appointmentBeginDatePicker " + earlier));
+            device.Send("tap #switch_allday");
+
             var day = System.DateTime.Today.AddDays(1 - System.DateTime.Today.Day).AddDays(20);
             device.Send("pick #popupLayout_repeatComboBox Arzttermin");
             device.Send("type #datepicker_popupLayout_appointmentBeginDatePicker " + day.ToString("yyyy-MM-dd"));
@@ -224,6 +233,9 @@ namespace Education.Tests
             device.Send("tap \"Foto aufnehmen\"");
             device.Send("answer Allow");
             device.Send("answer Allow");
+            device.WaitFor("photo: \"camera\"");
+            Assert.DoesNotContain("progress:", device.Send("photo " + System.IO.Path.Combine(device.DataFolder, "missing.png")));
+            device.Send("tap \"Foto aufnehmen\"");
             device.WaitFor("photo: \"camera\"");
             var photo = System.IO.Path.Combine(device.DataFolder, "attest.png");
             using (var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgb24>(40, 30))

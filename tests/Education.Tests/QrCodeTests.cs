@@ -48,17 +48,20 @@ namespace Education.Tests
         }
 
         [Fact]
-        public void ScanningAnEventCodeConfirmsParticipationOnceAndAnyOtherCodeIsInvalid()
+        public void ScanningAnEventCodeConfirmsParticipationOnceAndAnyOtherCodeOrAnUnreachableServerIsTold()
         {
             using var device = new DeviceSession();
             device.Send("back");
-            device.Login(_fixture.Server("ecs", seedFile: _fixture.CopyOfSeed()), "anna.berger", "Start123!");
+            var server = _fixture.Server("ecs", seedFile: _fixture.CopyOfSeed());
+            device.Login(server, "anna.berger", "Start123!");
             device.WaitFor("#dashboard_messages");
             var eventCode = QrImage(device.DataFolder, "{\"eventId\":\"9a8b7c6d-5e4f-4a3b-8c2d-1e0f00000002\",\"eventName\":\"Anatomie\"}");
 
             OpenScanner(device, askedForPermission: true);
             device.Send("scan " + eventCode);
-            Assert.Contains("Die Teilnahme an \"Anatomie\" bestätigen?", device.WaitFor("alert:"));
+            var prompt = device.WaitFor("alert:");
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(prompt, "alert:"));
+            Assert.Contains("Die Teilnahme an \"Anatomie\" bestätigen?", prompt);
             device.Send("answer Ja");
             Assert.Contains("Die Teilnahme wurde bestätigt", device.WaitFor("alert:"));
             device.Send("answer OK");
@@ -73,6 +76,15 @@ namespace Education.Tests
             OpenScanner(device);
             device.Send("scan " + QrImage(device.DataFolder, "kein Ereignis"));
             Assert.Contains("Der gescannte QR-Code ist nicht valide", device.WaitFor("alert:"));
+            device.Send("answer OK");
+
+            _fixture.Stop(server);
+            OpenScanner(device);
+            device.Send("scan " + eventCode);
+            device.WaitFor("alert:");
+            device.Send("answer Ja");
+            Assert.Contains("konnten nicht bestätigt werden", device.WaitFor("alert:"));
+            Assert.DoesNotContain("(disabled) #main_page_qrcode", device.Send("answer OK"));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -87,6 +88,17 @@ namespace Education.Tests
                 }
             }
             throw new Exception("The web-service stand-in did not start at " + url);
+        }
+
+        /// <summary>Stops the stand-in at that address, so the app no longer reaches it.</summary>
+        public void Stop(string url)
+        {
+            lock (_servers)
+                foreach (var server in _servers.Where(s => s.Value.Url == url).ToList())
+                {
+                    server.Value.Process.Kill(true);
+                    _servers.Remove(server.Key);
+                }
         }
 
         /// <summary>A copy of the stand-in's seed file; a server started with it answers from its edited state.</summary>

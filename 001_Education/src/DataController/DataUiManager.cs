@@ -411,33 +411,37 @@ namespace Education.DataController
 
                                     try
                                     {
-                                        if (_calendarAppointmentsList != null)
+                                        // CalendarAppointments(date) reads under the same lock.
+                                        lock (_calendarAppointmentsDictionary)
                                         {
-                                            foreach (var item in data)
+                                            if (_calendarAppointmentsList != null)
                                             {
-                                                if (item != null)
+                                                foreach (var item in data)
                                                 {
-                                                    var index = _calendarAppointmentsList.Where(t => t.Key == item.Key)
-                                                        .FirstOrDefault();
-                                                    if (index != null)
+                                                    if (item != null)
                                                     {
-                                                        _calendarAppointmentsList.Remove(index);
-                                                        _calendarAppointmentsList.Add(item);
+                                                        var index = _calendarAppointmentsList.Where(t => t.Key == item.Key)
+                                                            .FirstOrDefault();
+                                                        if (index != null)
+                                                        {
+                                                            _calendarAppointmentsList.Remove(index);
+                                                            _calendarAppointmentsList.Add(item);
+                                                        }
+                                                        item.Color = item.CategoryColor;
                                                     }
-                                                    item.Color = item.CategoryColor;
+                                                    if (item.Type != AppointmentType.Event)
+                                                    {
+                                                        item.Color = item.CategoryColor;
+                                                    }
+                                                    else
+                                                    {
+                                                        item.Color = Color.Transparent;
+                                                    }
                                                 }
-                                                if (item.Type != AppointmentType.Event)
-                                                {
-                                                    item.Color = item.CategoryColor;
-                                                }
-                                                else
-                                                {
-                                                    item.Color = Color.Transparent;
-                                                }
+                                                _calendarAppointmentsDictionary[from] = data;
+                                                _calendarAppointmentsList.AddRange(data
+                                                    .Except(_calendarAppointmentsList).ToList());
                                             }
-                                            _calendarAppointmentsDictionary[from] = data;
-                                            _calendarAppointmentsList.AddRange(data
-                                                .Except(_calendarAppointmentsList).ToList());
                                         }
                                     }
                                     catch (Exception exception)
@@ -531,21 +535,25 @@ namespace Education.DataController
                                         
                                         try
                                         {
-                                            _absencesDictionary[from] = data;
-                                            foreach (var item in data)
+                                            // Absences(date) reads under the same lock.
+                                            lock (_absencesDictionary)
                                             {
-                                                if (item != null)
+                                                _absencesDictionary[from] = data;
+                                                foreach (var item in data)
                                                 {
-                                                    var index = _absencesList.Where(t => t.Key == item.Key)
-                                                        .FirstOrDefault();
-                                                    if (index != null)
+                                                    if (item != null)
                                                     {
-                                                        _absencesList.Remove(index);
-                                                        _absencesList.Add(item);
+                                                        var index = _absencesList.Where(t => t.Key == item.Key)
+                                                            .FirstOrDefault();
+                                                        if (index != null)
+                                                        {
+                                                            _absencesList.Remove(index);
+                                                            _absencesList.Add(item);
+                                                        }
                                                     }
                                                 }
+                                                _absencesList.AddRange(data.Except(_absencesList).ToList());
                                             }
-                                            _absencesList.AddRange(data.Except(_absencesList).ToList());
                                         }
                                         catch (Exception exception)
                                         {

@@ -19,9 +19,9 @@ namespace Education.Helpers
             var status = PermissionStatus.Unknown;
             try
             {
-                // permissionName feeds the Android dialog text. For Storage it is replaced by the
-                // localized name.
-                var permissionName = Permission.Storage.ToString();
+                // permissionName feeds the Android dialog text: the requested permission, and for
+                // Storage its localized name.
+                var permissionName = permission.ToString();
                 if (permission == Permission.Storage)
                     permissionName = AppResources.permission_storage;
 

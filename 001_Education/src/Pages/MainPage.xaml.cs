@@ -1012,6 +1012,7 @@ namespace Education.Pages
             {
                 CreatePopupLayout();
 
+                isScanning = true;
                 this.popupLayout.Show(false);
             }
             else
@@ -1232,6 +1233,9 @@ namespace Education.Pages
         {
             if (isScanning)
             {
+                // Only the first decoded frame is handled; the next opening of the scanner sets the
+                // flag again.
+                isScanning = false;
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     this.popupLayout.Dismiss();
@@ -1318,8 +1322,8 @@ namespace Education.Pages
                                     // The server's reply text is compared against two resource
                                     // strings, so that either wording is recognised as "already
                                     // confirmed".
-                                    if ((bool)(response?.Text.Equals(AppResources.QRCodeScanAlreadyConfirmedGLen))
-                                        || (bool)(response?.Text.Equals(AppResources.QRCodeScanAlreadyConfirmedGLde)))
+                                    if (string.Equals(response?.Text, AppResources.QRCodeScanAlreadyConfirmedGLen)
+                                        || string.Equals(response?.Text, AppResources.QRCodeScanAlreadyConfirmedGLde))
                                     {
                                         Device.BeginInvokeOnMainThread(async () =>
                                         {
@@ -1335,8 +1339,8 @@ namespace Education.Pages
 
                                     // The "declined" wording is matched the same way, against both
                                     // resource strings.
-                                    if ((bool)(response?.Text.Equals(AppResources.QRCodeScanDeclinedGLen))
-                                        || (bool)(response?.Text.Equals(AppResources.QRCodeScanDeclinedGLde)))
+                                    if (string.Equals(response?.Text, AppResources.QRCodeScanDeclinedGLen)
+                                        || string.Equals(response?.Text, AppResources.QRCodeScanDeclinedGLde))
                                     {
                                         Device.BeginInvokeOnMainThread(async () =>
                                         {
@@ -1351,7 +1355,8 @@ namespace Education.Pages
                                     }
 
                                     // Any response not matched above, including a non-zero Result
-                                    // with unrecognised text, is reported as not confirmed.
+                                    // with unrecognised or no text, or no response at all, is
+                                    // reported as not confirmed.
                                     Device.BeginInvokeOnMainThread(async () =>
                                     {
                                         await DisplayAlert(AppResources.Hint,
@@ -1370,6 +1375,10 @@ namespace Education.Pages
                             {
                                 waitingDialog.Hide();
                                 Crashes.Crashes.TrackError(ex);
+                                await DisplayAlert(AppResources.Hint,
+                                            String.Format(AppResources.QRCodeScanNotConfirmed, QRCodeInformation.eventName),
+                                            AppResources.Ok);
+                                buttonQRCode.IsEnabled = true;
                             }
                         }
                         else

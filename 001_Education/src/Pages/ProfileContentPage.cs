@@ -1191,8 +1191,9 @@ namespace Education.Pages
             catch (Exception e)
             {
                 // This is an async void handler, so failures are reported to App Center instead of
-                // ending the app.
+                // ending the app, and the refresh indicator stops.
                 Crashes.TrackError(e);
+                pullToRefresh.IsRefreshing = false;
             }
         }
     }

@@ -794,7 +794,7 @@ namespace Education.Pages
             {
                 // The pattern variable hides the field of the same name, so this.trainer is needed
                 // for the assignment.
-                if (args.Data is Contact trainer)
+                if (args.Data is VOs.Contact trainer)
                 {
                     this.trainer = trainer;
 

@@ -119,8 +119,8 @@ namespace Education.VOs
         }
 
         /// <summary>
-        /// Keeps reference-based hashing while Equals is value-based, so equal absences can hash
-        /// differently in sets and dictionaries.
+        /// The key's hash from AppointmentBase, so equal absences hash alike in sets and
+        /// dictionaries.
         /// </summary>
         public override int GetHashCode()
         {

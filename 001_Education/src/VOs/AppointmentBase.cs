@@ -552,11 +552,12 @@ namespace Education.VOs
         }
 
         /// <summary>
-        /// Hash stays reference-based although Equals is value-based.
+        /// Equal appointments have equal keys, so the key's hash fits Equals here and in the
+        /// subclasses.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Key.GetHashCode();
         }
 
         public override string ToString()

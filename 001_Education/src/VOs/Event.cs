@@ -310,8 +310,7 @@ namespace Education.VOs
         }
 
         /// <summary>
-        /// Hash stays reference-based while Equals compares values, so equal events can land in
-        /// different hash buckets.
+        /// The key's hash from AppointmentBase, so equal events land in the same hash bucket.
         /// </summary>
         public override int GetHashCode()
         {

@@ -261,7 +261,7 @@ namespace Education.VOs
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Key?.GetHashCode() ?? 0;
         }
 
         public override string ToString()

@@ -73,7 +73,7 @@ namespace Education.VOs
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ESKEY?.GetHashCode() ?? 0;
         }
 
         public override string ToString()

@@ -195,8 +195,7 @@ namespace Education.VOs
         }
 
         /// <summary>
-        /// Hash stays reference-based while Equals compares values, so equal operations can differ
-        /// in hash.
+        /// The key's hash from AppointmentBase, so equal operations hash alike.
         /// </summary>
         public override int GetHashCode()
         {

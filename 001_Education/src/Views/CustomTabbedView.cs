@@ -223,10 +223,9 @@ namespace Education.Views
                 var realType = RealContent?.GetType();
 
                 // Title and QR button are set before the type check, so reselecting the current
-                // tab still refreshes the bar. Only the dashboard branch turns the QR button back
-                // on.
+                // tab still refreshes the bar. The QR button shows on the dashboard only.
                 SetActinBarTitle(title);
-                SetQrCodeButtoninBar(false);
+                SetQrCodeButtoninBar(type == typeof(DashboardView));
                 if (!type.Equals(realType))
                 {
                     if (type == typeof(MessageView))

@@ -39,9 +39,9 @@ namespace Education.Pages.Appointment
 
             appointmentType = appointment.CategoryString;
 
-            // Only a normal appointment whose Data is exactly an Absence (not a subclass) is taken
-            // as the absence shown here.
-            if (appointment.Type == AppointmentType.Absence && appointment.Data.GetType() == typeof(Education.VOs.Absence))
+            // Only an absence appointment whose Data is an Absence is taken as the absence shown
+            // here.
+            if (appointment.Type == AppointmentType.Absence && appointment.Data is Education.VOs.Absence)
             {
                 _currentAbsence = (Education.VOs.Absence)appointment.Data;
             }
@@ -133,9 +133,10 @@ namespace Education.Pages.Appointment
             }
             catch (Exception ex)
             {
-                // Errors from loading, rebuilding or navigation are reported to App Center and the
-                // page stays open as it was.
+                // Errors from loading, rebuilding or navigation are reported to App Center, the
+                // spinner stops and the page stays open.
                 Crashes.TrackError(ex);
+                pullToRefresh.IsRefreshing = false;
             }
         }
 

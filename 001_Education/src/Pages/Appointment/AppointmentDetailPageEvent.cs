@@ -170,6 +170,7 @@ namespace Education.Pages.Appointment
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
+                pullToRefresh.IsRefreshing = false;
             }
         }
 

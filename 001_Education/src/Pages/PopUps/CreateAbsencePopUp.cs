@@ -383,13 +383,14 @@ namespace Education.Pages.PopUps
                         LabelText = AppResources.End
                     };
 
-                    // Keeps Begin ≤ End by moving End forward. This handler runs for every
-                    // property change on the picker, not only Date, so any change, including
-                    // IsEnabled, marks the form as changed.
+                    // Keeps Begin ≤ End by moving End forward, and moves a locked End (a timed
+                    // absence) with Begin. This handler runs for every property change on the
+                    // picker, not only Date, so any change, including IsEnabled, marks the form as
+                    // changed.
                     appointmentBeginDatePicker.PropertyChanged += (sender, e) =>
                     {
                         valuesChanged = true;
-                        if (appointmentBeginDatePicker.Date > appointmentEndDatePicker.Date)
+                        if (appointmentBeginDatePicker.Date > appointmentEndDatePicker.Date || !appointmentEndDatePicker.IsEnabled)
                         {
                             appointmentEndDatePicker.Date = appointmentBeginDatePicker.Date;
                         }
@@ -835,18 +836,29 @@ namespace Education.Pages.PopUps
                 // in the "temp" directory. The same name is shown on the certificate label and
                 // sent as certificateName.
                 var fileName = "Certificate_" + DateTime.Now.ToString("yyyyMMddHHmmssffff") + ".png";
-                var file = await CrossMedia.Current.TakePhotoAsync(
-                    new Plugin.Media.Abstractions.StoreCameraMediaOptions
-                    {
-                        PhotoSize = Plugin.Media.Abstractions.PhotoSize.Full,
-                        Directory = "temp",
-                        Name = fileName,
-                        SaveToAlbum = false,
-                        DefaultCamera = Plugin.Media.Abstractions.CameraDevice.Rear,
-                        CompressionQuality = 100,
-                        AllowCropping = true
-                    }
-                );
+                Plugin.Media.Abstractions.MediaFile file;
+                try
+                {
+                    file = await CrossMedia.Current.TakePhotoAsync(
+                        new Plugin.Media.Abstractions.StoreCameraMediaOptions
+                        {
+                            PhotoSize = Plugin.Media.Abstractions.PhotoSize.Full,
+                            Directory = "temp",
+                            Name = fileName,
+                            SaveToAlbum = false,
+                            DefaultCamera = Plugin.Media.Abstractions.CameraDevice.Rear,
+                            CompressionQuality = 100,
+                            AllowCropping = true
+                        }
+                    );
+                }
+                catch (Exception)
+                {
+                    // A camera that fails, like a failing picker, hides the dialog and keeps the
+                    // current certificate.
+                    waitingDialog.Hide();
+                    return false;
+                }
                 if (isIOS)
                 {
                     waitingDialog.Show();
@@ -1084,9 +1096,13 @@ namespace Education.Pages.PopUps
             }
             catch (Exception ex)
             {
-                // Exceptions are reported to App Center only. The user sees no failure popup from
-                // this path.
+                // Exceptions are reported to App Center, and the form is unlocked and the failure
+                // shown as when the server refuses.
                 Crashes.TrackError(ex);
+                saveButton.IsEnabled = true;
+                abortButton.IsEnabled = true;
+                waitingDialog?.Hide();
+                ChangeFailed();
             }
         }
 
