@@ -126,7 +126,7 @@ namespace Education.Droid
                 // apply.
                 if (((int)CrossCurrentActivity.Current.AppContext.Resources.Configuration.UiMode & 48) == 32)
                 {
-                    if (config.AppStyle.DarkMode.Toolbar.StatusbarTextColor == StatusBarColorType.Light)
+                    if (config.AppStyle.DarkMode.Toolbar.StatusbarTextColor == StatusBarColorType.Dark)
                     {
                         // LightStatusBar draws dark icons on the bar.
                         uiFlags |= (int)SystemUiFlags.LightStatusBar;
@@ -139,7 +139,7 @@ namespace Education.Droid
                 }
                 else
                 {
-                    if (config.AppStyle.LightMode.Toolbar.StatusbarTextColor == StatusBarColorType.Light)
+                    if (config.AppStyle.LightMode.Toolbar.StatusbarTextColor == StatusBarColorType.Dark)
                     {
                         uiFlags |= (int)SystemUiFlags.LightStatusBar;
                     }
