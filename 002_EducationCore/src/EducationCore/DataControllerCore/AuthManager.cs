@@ -349,15 +349,15 @@ namespace EducationCore.DataControllerCore
             if (string.IsNullOrEmpty(refreshToken))
                 return string.Empty;
 
+            var isRefreshing = false;
             try
             {
                 // The flag is set and cleared without a lock, so two callers that both read it as
-                // false before either sets it will both send a refresh request. The finally block
-                // clears it for every path, including the waiting branch, which can clear it while
-                // another call is still refreshing.
+                // false before either sets it will both send a refresh request. Only the call that
+                // set it clears it in the finally block; the waiting branch leaves it alone.
                 if (!_isRefreshingAuthToken)
                 {
-                    _isRefreshingAuthToken = true;
+                    _isRefreshingAuthToken = isRefreshing = true;
                     var dtoToken = await DataManagerCore.Instance.EsWSManager
                         .RefreshAuthTokenAsync(refreshToken).ConfigureAwait(false);
 
@@ -379,12 +379,14 @@ namespace EducationCore.DataControllerCore
                     var authTokens = await GetAuthTokensAsync().ConfigureAwait(false);
                     _authTokens = authTokens;
 
-                    return _authTokens == null ? string.Empty : _authTokens.AccessToken;
+                    // Still expired when the other refresh has not finished or has failed.
+                    return _authTokens == null || _authTokens.AccessTokenGueltigBis < DateTimeOffset.UtcNow ? string.Empty : _authTokens.AccessToken;
                 }
             }
             finally
             {
-                _isRefreshingAuthToken = false;
+                if (isRefreshing)
+                    _isRefreshingAuthToken = false;
             }
 
             // This is reached when the web service returns a null token. The old, expired tokens
