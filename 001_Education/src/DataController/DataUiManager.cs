@@ -391,6 +391,9 @@ namespace Education.DataController
                             {
                                 if (data != null)
                                 {
+                                    // A null entry in the server's list is dropped before the log,
+                                    // the list and the dictionary see it.
+                                    data = data.Where(item => item != null).ToList();
                                     var cancellationTokenSource = new CancellationTokenSource();
                                     Task.Run(async () =>
                                     {
@@ -1235,6 +1238,10 @@ namespace Education.DataController
             Contact = null;
             CreateAbsencesOption = false;
             ConfirmParticipationOption = false;
+            ShowUserCodeOption = false;
+            PushBehavior = false;
+            Image = null;
+            ProfileImage = null;
             _calendarAppointmentsDictionary = new Dictionary<string, IEnumerable<AppointmentBase>>();
             _calendarAppointmentsList = new List<AppointmentBase>();
             _absencesDictionary = new Dictionary<string, IEnumerable<Absence>>();

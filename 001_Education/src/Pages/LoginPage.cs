@@ -487,7 +487,7 @@ namespace Education.Pages
                     {
                         strRuleCheck += $"{AppResources.ErrorServerMustStartWith}\n";
                     }
-                    else if (!Uri.IsWellFormedUriString(server, UriKind.RelativeOrAbsolute))
+                    else if (!Uri.IsWellFormedUriString(server, UriKind.Absolute))
                     {
                         strRuleCheck += $"{AppResources.ErrorInvalidServer}\n";
                     }

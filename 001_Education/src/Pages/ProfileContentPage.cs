@@ -480,13 +480,12 @@ namespace Education.Pages
                                                // reads ProfileImage; otherwise Image is used.
                                                var imageSource = Settings.UseECS ? ImageSource.FromStream(() => new MemoryStream(DataUiManager.Instance.ProfileImage)) : ImageSource.FromStream(() => new MemoryStream(DataUiManager.Instance.Image));
 
-                                               // An array of length 0 or 1 counts as no image. In
-                                               // non-ECS mode a null Image does too. In any of
-                                               // these cases the avatar falls back to its custom
-                                               // content instead of an image.
+                                               // A null array or one of length 0 or 1 counts as
+                                               // no image. In any of these cases the avatar falls
+                                               // back to its custom content instead of an image.
                                                if (imageSource == null
                                                    || (!Settings.UseECS && (DataUiManager.Instance.Image == null || DataUiManager.Instance.Image.Length == 1 || DataUiManager.Instance.Image.Length == 0))
-                                                   || (Settings.UseECS && (DataUiManager.Instance.ProfileImage.Length == 1 || DataUiManager.Instance.ProfileImage.Length == 0)))
+                                                   || (Settings.UseECS && (DataUiManager.Instance.ProfileImage == null || DataUiManager.Instance.ProfileImage.Length == 1 || DataUiManager.Instance.ProfileImage.Length == 0)))
                                                {
                                                    profileImage.ImageSource = null;
                                                    profileImage.ContentType = ContentType.Custom;
@@ -1148,6 +1147,7 @@ namespace Education.Pages
                 if (Settings.UseECS)
                 {
                     await DataUiManager.Instance.LoadProfileImage(true);
+                    SetProfileImage();
 
                     // The local copy holds the state from before the reload, so the next checks
                     // react only when the permission changes.

@@ -362,7 +362,7 @@ namespace Education.VOs
                         // other hour shows date and time.
                         if (From.Hour == 0 && To.Hour == 0)
                         {
-                            str = DateFormater.GetDate(From) + ". - " + DateFormater.GetDate(To);
+                            str = DateFormater.GetDate(From) + " - " + DateFormater.GetDate(To);
                         }
                         else
                         {

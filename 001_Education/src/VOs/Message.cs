@@ -69,8 +69,7 @@ namespace Education.VOs
             set
             {
                 _senderId = value;
-                // Raises the change for Sender, not SenderId.
-                OnPropertyChanged("Sender");
+                OnPropertyChanged(nameof(SenderId));
             }
         }
 
@@ -111,11 +110,12 @@ namespace Education.VOs
             {
                 _isRead = value;
                 OnPropertyChanged(nameof(IsRead));
+                OnPropertyChanged(nameof(IsUnread));
             }
         }
 
         /// <summary>
-        /// Derived from _isRead but raises no change of its own when IsRead changes.
+        /// Derived from _isRead; IsRead raises its change.
         /// </summary>
         public bool IsUnread
         {

@@ -149,8 +149,7 @@ namespace Education.VOs
                 return false;
             }
 
-            // Compares TrainerFirstname directly rather than TrainerPrename, so the newer prename
-            // field has no effect on equality; ids and facility name follow Settings.UseECS.
+            // Trainer prename and display name, ids and facility name follow Settings.UseECS.
             if (DateTime.Equals(From.ToUniversalTime(), other.From.ToUniversalTime())
                 && DateTime.Equals(To.ToUniversalTime(), other.To.ToUniversalTime())
                 && string.Equals(Description, other.Description)
@@ -158,7 +157,8 @@ namespace Education.VOs
                 && object.Equals(TrainerEsId, other.TrainerEsId)
                 && object.Equals(FacilityEsId, other.FacilityEsId)
                 && string.Equals(TrainerPrefixTitle, other.TrainerPrefixTitle)
-                && string.Equals(TrainerFirstname, other.TrainerFirstname)
+                && string.Equals(TrainerPrename, other.TrainerPrename)
+                && string.Equals(TrainerDisplayname, other.TrainerDisplayname)
                 && string.Equals(TrainerSurname, other.TrainerSurname)
                 && string.Equals(TrainerSuffixTitle, other.TrainerSuffixTitle)
                 && string.Equals(TrainerMail, other.TrainerMail)

@@ -472,7 +472,7 @@ namespace Education.Views
                 loadFirstTime = false;
 
                 // Anzahl an Monaten
-                int months = (12 * (end.Year - start.Year)) + Math.Abs(start.Month - end.Month);
+                int months = (12 * (end.Year - start.Year)) + end.Month - start.Month;
 
                 // Noch Elemente im Nachstehenden Zeitraum zum Laden vorhanden?
                 loadMore = countBefore != absences.Count() || DateTime.Compare(start.AddMonths(months), start.AddDays((maxRange) * 7)) <= 0 ? true : false;

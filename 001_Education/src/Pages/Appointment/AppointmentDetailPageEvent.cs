@@ -963,10 +963,9 @@ namespace Education.Pages.Appointment
                 {
                     var imageSrc = await DataUiManager.Instance.LoadContactProfileImage(id);
 
-                    // Only a profile image longer than one byte is used; a zero- or one-byte
-                    // result falls through to the initials avatar. The Length checks run before
-                    // the null check, so a null result throws here and lands in the catch below.
-                    if (imageSrc.Length != 1 && imageSrc.Length != 0 && imageSrc != null)
+                    // Only a profile image longer than one byte is used; a null, zero- or one-byte
+                    // result falls through to the initials avatar.
+                    if (imageSrc != null && imageSrc.Length != 1 && imageSrc.Length != 0)
                     {
                         // The factory makes a new MemoryStream over the same byte array each time
                         // the image source is read, so the control can reload the image without

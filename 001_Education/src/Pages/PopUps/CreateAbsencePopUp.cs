@@ -128,12 +128,14 @@ namespace Education.Pages.PopUps
             // The popup size is picked per platform, idiom and orientation, so it is computed
             // again whenever the parent view is resized, for example when the device rotates.
             parent.SizeChanged += Parent_SizeChanged;
+            // Each opening builds a new popup, so the handler is released when this one closes.
+            popupLayout.Closed += (sender, args) => parent.SizeChanged -= Parent_SizeChanged;
             // Applies the size once now, because no SizeChanged event may come before the popup is
             // first shown.
             Parent_SizeChanged(null, null);
-            // Resets the dirty flag after setup. The date pickers set valuesChanged on any
-            // property change, so changes raised while the content is built must not make Close or
-            // Cancel ask for confirmation.
+            // Resets the dirty flag after setup. The date pickers set valuesChanged on a date
+            // change, so changes raised while the content is built must not make Close or Cancel ask
+            // for confirmation.
             valuesChanged = false;
         }
 
@@ -331,9 +333,8 @@ namespace Education.Pages.PopUps
                     absenceGrid.RowDefinitions.Add(new RowDefinition {Height = GridLength.Auto});
                     absenceGrid.RowDefinitions.Add(new RowDefinition {Height = GridLength.Auto});
 
-                    // Defaults to a one-hour range starting now. Close to midnight, AddHours(1)
-                    // moves to the next day, so the To time can come out earlier than From, for
-                    // example 23:30 gives 00:30.
+                    // Defaults to a one-hour range starting now. From 23:00 on, AddHours(1) would
+                    // move to the next day (23:30 gives 00:30), so To starts at From instead.
                     fromTimePicker = new eSTimePicker
                     {
                         StyleIdSuffix = "from",
@@ -344,7 +345,7 @@ namespace Education.Pages.PopUps
                     {
                         StyleIdSuffix = "to",
                         Caption = AppResources.to,
-                        Time = DateTime.Now.AddHours(1).TimeOfDay,
+                        Time = DateTime.Now.Hour < 23 ? DateTime.Now.AddHours(1).TimeOfDay : fromTimePicker.Time,
                         GridMargin = new Thickness(0, 0, 0, 15)
                     };
                     // Keeps From ≤ To by pushing To up to From. Writing To raises the To handler,
@@ -385,11 +386,11 @@ namespace Education.Pages.PopUps
 
                     // Keeps Begin ≤ End by moving End forward, and moves a locked End (a timed
                     // absence) with Begin. This handler runs for every property change on the
-                    // picker, not only Date, so any change, including IsEnabled, marks the form as
-                    // changed.
+                    // picker, but only a Date change marks the form as changed.
                     appointmentBeginDatePicker.PropertyChanged += (sender, e) =>
                     {
-                        valuesChanged = true;
+                        if (e.PropertyName == eSDatePicker.DateProperty.PropertyName)
+                            valuesChanged = true;
                         if (appointmentBeginDatePicker.Date > appointmentEndDatePicker.Date || !appointmentEndDatePicker.IsEnabled)
                         {
                             appointmentEndDatePicker.Date = appointmentBeginDatePicker.Date;
@@ -399,7 +400,8 @@ namespace Education.Pages.PopUps
                     // The write back raises the other handler, but its condition is then false.
                     appointmentEndDatePicker.PropertyChanged += (sender, e) =>
                     {
-                        valuesChanged = true;
+                        if (e.PropertyName == eSDatePicker.DateProperty.PropertyName)
+                            valuesChanged = true;
                         if (appointmentEndDatePicker.Date < appointmentBeginDatePicker.Date)
                         {
                             appointmentBeginDatePicker.Date = appointmentEndDatePicker.Date;
