@@ -111,10 +111,9 @@ namespace Education.Droid
                 intent.PutExtra(Education.VOs.Register.PUSH_MESSAGE_TYPE, instantNotification.Type);
             }
 
-            // Request code 0 with UpdateCurrent means every notification shares one PendingIntent
-            // whose extras are replaced by the latest, so an earlier notification opens with the
-            // newest type.
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.UpdateCurrent);
+            // The request code follows the type, so each type keeps its own PendingIntent and
+            // UpdateCurrent replaces the extras only of a notification of the same type.
+            var pendingIntent = PendingIntent.GetActivity(this, instantNotification.Type.GetHashCode(), intent, PendingIntentFlags.UpdateCurrent);
 
             // Android 8.0 (Oreo) or above
             Notification.Builder builder;

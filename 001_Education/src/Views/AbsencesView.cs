@@ -120,9 +120,8 @@ namespace Education.Views
         /// <param name="parent">Parent-Referenz</param>
         private void SetupView(CustomTabbedView parent)
         {
-            // SetMaxRange is async void and is not awaited. maxRange may still be 0 when the first
-            // loads and checks run.
-            SetMaxRange();
+            // Not awaited here; the refresh on resume awaits it before the first load.
+            _ = SetMaxRange();
             _parent = parent;
 
             this.StyleId = "absences_view";
@@ -347,7 +346,7 @@ namespace Education.Views
         /// <summary>
         /// Failures are only tracked, and maxRange then keeps its previous value.
         /// </summary>
-        private async void SetMaxRange()
+        private async Task SetMaxRange()
         {
             try
             {
@@ -841,7 +840,7 @@ namespace Education.Views
             // The refresh indicator is turned on by code so that OnResume also shows progress. A
             // failure in LoadAbsences is caught inside it, so the indicator is always reset here.
             pullToRefresh.IsRefreshing = true;
-            SetMaxRange();
+            await SetMaxRange();
 
             // Alle Monate seit Refresh anzuzeigen
             end = start.AddMonths(timeRange).AddDays(-1);
