@@ -240,12 +240,8 @@ namespace Education.DataController
 
                                     if (remoteEvent.Type == AppointmentType.Event)
                                     {
-                                        // In this branch and the ones below, the variables named
-                                        // old* hold the remote data and the ones named new* hold
-                                        // the previously logged data. The "so far" and "new" texts
-                                        // are filled from these variables as written.
-                                        var oldEvent = (Education.VOs.Event)remoteEvent.Data;
-                                        var newEvent = (Education.VOs.Event)localEvent.Data;
+                                        var newEvent = (Education.VOs.Event)remoteEvent.Data;
+                                        var oldEvent = (Education.VOs.Event)localEvent.Data;
 
                                         userLogEntry.Type = UserLogEntryType.Event;
                                         userLogEntry.Action = UserLogEntryAction.Updated;
@@ -281,13 +277,13 @@ namespace Education.DataController
                                         // A field is compared only when the remote value is
                                         // non-empty. A value that the server cleared never
                                         // produces a change line.
-                                        if (!String.IsNullOrEmpty(oldEvent.LecturerDisplayname) && !oldEvent.LecturerDisplayname.Equals(newEvent.LecturerDisplayname))
+                                        if (!String.IsNullOrEmpty(newEvent.LecturerDisplayname) && !newEvent.LecturerDisplayname.Equals(oldEvent.LecturerDisplayname))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.lecturer_so_far, newEvent.LecturerDisplayname), string.Format(AppResources.lecturer_new, oldEvent.LecturerDisplayname));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.lecturer_so_far, oldEvent.LecturerDisplayname), string.Format(AppResources.lecturer_new, newEvent.LecturerDisplayname));
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!oldEvent.Content.Equals(newEvent.Content))
+                                        if (!newEvent.Content.Equals(oldEvent.Content))
                                         {
                                             // The fixed key "new" can be added only once per
                                             // entry. A second Add with the same key would throw.
@@ -295,28 +291,28 @@ namespace Education.DataController
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (oldEvent.NoteAvailable && !oldEvent.NoteParticipant.Equals(newEvent.NoteParticipant))
+                                        if (newEvent.NoteAvailable && !newEvent.NoteParticipant.Equals(oldEvent.NoteParticipant))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.note_so_far, newEvent.NoteParticipant), string.Format(AppResources.note_new, oldEvent.NoteParticipant));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.note_so_far, oldEvent.NoteParticipant), string.Format(AppResources.note_new, newEvent.NoteParticipant));
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!String.IsNullOrEmpty(oldEvent.CourseTitle) && !oldEvent.CourseTitle.Equals(newEvent.CourseTitle))
+                                        if (!String.IsNullOrEmpty(newEvent.CourseTitle) && !newEvent.CourseTitle.Equals(oldEvent.CourseTitle))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.course_so_far, newEvent.CourseTitle), string.Format(AppResources.course_new, oldEvent.CourseTitle));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.course_so_far, oldEvent.CourseTitle), string.Format(AppResources.course_new, newEvent.CourseTitle));
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!String.IsNullOrEmpty(oldEvent.RoomDescription) && !oldEvent.RoomDescription.Equals(newEvent.RoomDescription))
+                                        if (!String.IsNullOrEmpty(newEvent.RoomDescription) && !newEvent.RoomDescription.Equals(oldEvent.RoomDescription))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.room_so_far, newEvent.RoomDescription), string.Format(AppResources.room_new, oldEvent.RoomDescription));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.room_so_far, oldEvent.RoomDescription), string.Format(AppResources.room_new, newEvent.RoomDescription));
                                             isUserLogEntryEdited = true;
                                         }
                                     }
                                     else if (remoteEvent.Type == AppointmentType.Operation)
                                     {
-                                        var oldOperation = (Education.VOs.Operation)remoteEvent.Data;
-                                        var newOperation = (Education.VOs.Operation)localEvent.Data;
+                                        var newOperation = (Education.VOs.Operation)remoteEvent.Data;
+                                        var oldOperation = (Education.VOs.Operation)localEvent.Data;
 
                                         userLogEntry.Type = UserLogEntryType.Operation;
                                         userLogEntry.Action = UserLogEntryAction.Updated;
@@ -334,7 +330,7 @@ namespace Education.DataController
 
                                         if (!remoteEvent.Description.Equals(localEvent.Description))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.title_so_far, newOperation.Description), string.Format(AppResources.title_new, oldOperation.Description));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.title_so_far, oldOperation.Description), string.Format(AppResources.title_new, newOperation.Description));
                                             isUserLogEntryEdited = true;
                                         }
 
@@ -348,38 +344,38 @@ namespace Education.DataController
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!string.IsNullOrEmpty(oldOperation.TrainerDisplayname) && !oldOperation.TrainerDisplayname.Equals(newOperation.TrainerDisplayname))
+                                        if (!string.IsNullOrEmpty(newOperation.TrainerDisplayname) && !newOperation.TrainerDisplayname.Equals(oldOperation.TrainerDisplayname))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.trainer_so_far, newOperation.TrainerDisplayname), string.Format(AppResources.trainer_new, oldOperation.TrainerDisplayname));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.trainer_so_far, oldOperation.TrainerDisplayname), string.Format(AppResources.trainer_new, newOperation.TrainerDisplayname));
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!String.IsNullOrEmpty(oldOperation.CourseTitle) && !oldOperation.CourseTitle.Equals(newOperation.CourseTitle))
+                                        if (!String.IsNullOrEmpty(newOperation.CourseTitle) && !newOperation.CourseTitle.Equals(oldOperation.CourseTitle))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.course_so_far, newOperation.CourseTitle), string.Format(AppResources.course_new, oldOperation.CourseTitle));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.course_so_far, oldOperation.CourseTitle), string.Format(AppResources.course_new, newOperation.CourseTitle));
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!string.IsNullOrEmpty(oldOperation.FacilityDisplayname) && !oldOperation.FacilityDisplayname.Equals(newOperation.FacilityDisplayname))
+                                        if (!string.IsNullOrEmpty(newOperation.FacilityDisplayname) && !newOperation.FacilityDisplayname.Equals(oldOperation.FacilityDisplayname))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.facility_so_far, newOperation.FacilityDisplayname), string.Format(AppResources.facility_new, oldOperation.FacilityDisplayname));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.facility_so_far, oldOperation.FacilityDisplayname), string.Format(AppResources.facility_new, newOperation.FacilityDisplayname));
                                             isUserLogEntryEdited = true;
                                         }
-                                        if (!string.IsNullOrEmpty(oldOperation.TrainerMail) && !oldOperation.TrainerMail.Equals(newOperation.TrainerMail))
+                                        if (!string.IsNullOrEmpty(newOperation.TrainerMail) && !newOperation.TrainerMail.Equals(oldOperation.TrainerMail))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.trainer_mail_so_far, newOperation.TrainerMail), string.Format(AppResources.trainer_mail_new, oldOperation.TrainerMail));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.trainer_mail_so_far, oldOperation.TrainerMail), string.Format(AppResources.trainer_mail_new, newOperation.TrainerMail));
                                             isUserLogEntryEdited = true;
                                         }
-                                        if (!string.IsNullOrEmpty(oldOperation.TrainerPhone) && !oldOperation.TrainerPhone.Equals(newOperation.TrainerPhone))
+                                        if (!string.IsNullOrEmpty(newOperation.TrainerPhone) && !newOperation.TrainerPhone.Equals(oldOperation.TrainerPhone))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.trainer_phone_so_far, newOperation.TrainerPhone), string.Format(AppResources.trainer_phone_new, oldOperation.TrainerPhone));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.trainer_phone_so_far, oldOperation.TrainerPhone), string.Format(AppResources.trainer_phone_new, newOperation.TrainerPhone));
                                             isUserLogEntryEdited = true;
                                         }
                                     }
                                     else if (remoteEvent.Type == AppointmentType.PracticalTrainingUnit)
                                     {
-                                        var oldPraktikum = (Education.VOs.PracticalTrainingUnit)remoteEvent.Data;
-                                        var newPraktikum = (Education.VOs.PracticalTrainingUnit)localEvent.Data;
+                                        var newPraktikum = (Education.VOs.PracticalTrainingUnit)remoteEvent.Data;
+                                        var oldPraktikum = (Education.VOs.PracticalTrainingUnit)localEvent.Data;
 
                                         userLogEntry.Type = UserLogEntryType.PracticalTrainingUnit;
                                         userLogEntry.Action = UserLogEntryAction.Updated;
@@ -419,50 +415,50 @@ namespace Education.DataController
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!String.IsNullOrEmpty(oldPraktikum.FacilityDescription) && !oldPraktikum.FacilityDescription.Equals(newPraktikum.FacilityDescription))
+                                        if (!String.IsNullOrEmpty(newPraktikum.FacilityDescription) && !newPraktikum.FacilityDescription.Equals(oldPraktikum.FacilityDescription))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.institution_so_far, newPraktikum.FacilityDescription), string.Format(AppResources.institution_new, oldPraktikum.FacilityDescription));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.institution_so_far, oldPraktikum.FacilityDescription), string.Format(AppResources.institution_new, newPraktikum.FacilityDescription));
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!String.IsNullOrEmpty(oldPraktikum.InstructorName) && !oldPraktikum.InstructorName.Equals(newPraktikum.InstructorName))
+                                        if (!String.IsNullOrEmpty(newPraktikum.InstructorName) && !newPraktikum.InstructorName.Equals(oldPraktikum.InstructorName))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.lecturer_so_far, newPraktikum.InstructorName), string.Format(AppResources.lecturer_new, oldPraktikum.InstructorName));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.lecturer_so_far, oldPraktikum.InstructorName), string.Format(AppResources.lecturer_new, newPraktikum.InstructorName));
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!String.IsNullOrEmpty(oldPraktikum.PracticeInstructorName) && !oldPraktikum.PracticeInstructorName.Equals(newPraktikum.PracticeInstructorName))
+                                        if (!String.IsNullOrEmpty(newPraktikum.PracticeInstructorName) && !newPraktikum.PracticeInstructorName.Equals(oldPraktikum.PracticeInstructorName))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.practiceInstructor_so_far, newPraktikum.PracticeInstructorName), 
-                                                                                  string.Format(AppResources.practiceInstructor_new, oldPraktikum.PracticeInstructorName));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.practiceInstructor_so_far, oldPraktikum.PracticeInstructorName), 
+                                                                                  string.Format(AppResources.practiceInstructor_new, newPraktikum.PracticeInstructorName));
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!String.IsNullOrEmpty(oldPraktikum.CourseDescription) && !oldPraktikum.CourseDescription.Equals(newPraktikum.CourseDescription))
+                                        if (!String.IsNullOrEmpty(newPraktikum.CourseDescription) && !newPraktikum.CourseDescription.Equals(oldPraktikum.CourseDescription))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.course_so_far, newPraktikum.CourseDescription),
-                                                                                  string.Format(AppResources.course_new, oldPraktikum.CourseDescription));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.course_so_far, oldPraktikum.CourseDescription),
+                                                                                  string.Format(AppResources.course_new, newPraktikum.CourseDescription));
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!String.IsNullOrEmpty(oldPraktikum.Description) && !oldPraktikum.Description.Equals(newPraktikum.Description))
+                                        if (!String.IsNullOrEmpty(newPraktikum.Description) && !newPraktikum.Description.Equals(oldPraktikum.Description))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.description_so_far, newPraktikum.Description), 
-                                                                                  string.Format(AppResources.description_new, oldPraktikum.Description));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.description_so_far, oldPraktikum.Description), 
+                                                                                  string.Format(AppResources.description_new, newPraktikum.Description));
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!String.IsNullOrEmpty(oldPraktikum.Content) && !oldPraktikum.Content.Equals(newPraktikum.Content))
+                                        if (!String.IsNullOrEmpty(newPraktikum.Content) && !newPraktikum.Content.Equals(oldPraktikum.Content))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.content_so_far, newPraktikum.Content),
-                                                                                  string.Format(AppResources.content_new, oldPraktikum.Content));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.content_so_far, oldPraktikum.Content),
+                                                                                  string.Format(AppResources.content_new, newPraktikum.Content));
                                             isUserLogEntryEdited = true;
                                         }
                                     }
                                     else if (remoteEvent.Type == AppointmentType.Absence)
                                     {
-                                        var oldAbsence = (Education.VOs.Absence)remoteEvent.Data;
-                                        var newAbsence = (Education.VOs.Absence)localEvent.Data;
+                                        var newAbsence = (Education.VOs.Absence)remoteEvent.Data;
+                                        var oldAbsence = (Education.VOs.Absence)localEvent.Data;
 
                                         userLogEntry.Type = UserLogEntryType.Absence;
                                         userLogEntry.Action = UserLogEntryAction.Updated;
@@ -499,9 +495,9 @@ namespace Education.DataController
                                             isUserLogEntryEdited = true;
                                         }
 
-                                        if (!string.IsNullOrEmpty(oldAbsence.Reason) && !oldAbsence.Reason.Equals(newAbsence.Reason))
+                                        if (!string.IsNullOrEmpty(newAbsence.Reason) && !newAbsence.Reason.Equals(oldAbsence.Reason))
                                         {
-                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.description_so_far, newAbsence.Reason), string.Format(AppResources.description_new, oldAbsence.Reason));
+                                            userLogEntry.MessagesKeyValue.Add(string.Format(AppResources.description_so_far, oldAbsence.Reason), string.Format(AppResources.description_new, newAbsence.Reason));
                                             isUserLogEntryEdited = true;
                                         }
                                     }
@@ -1733,7 +1729,7 @@ namespace Education.DataController
             {
                 // Old-file cleanup runs after every call on iOS, whether or not the download
                 // succeeded.
-                if (Device.RuntimePlatform == "iOS" && Settings.AutomaticDataCleanup)
+                if (Device.RuntimePlatform == Device.iOS && Settings.AutomaticDataCleanup)
                     DependencyService.Get<Interfaces.IFileStorage>().DeleteOldFiles(Settings.AutomaticDataCleanupAfterDays);
             }
 

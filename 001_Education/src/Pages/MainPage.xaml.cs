@@ -136,7 +136,7 @@ namespace Education.Pages
 
             // On iOS the menu button is centred and given a height of 25 below. Other platforms
             // place it at the start.
-            this.menuButton.HorizontalOptions = Device.RuntimePlatform == "iOS" ? LayoutOptions.Center : LayoutOptions.Start;
+            this.menuButton.HorizontalOptions = Device.RuntimePlatform == Device.iOS ? LayoutOptions.Center : LayoutOptions.Start;
 
             this.title = new Label
             {
@@ -167,7 +167,7 @@ namespace Education.Pages
                 Command = new Command(() => ButtonQRCodeScanClicked()),
             };
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 this.title.FontFamily = ".SFUIText-Regular";
                 this.menuButton.HeightRequest = 25;
@@ -237,7 +237,7 @@ namespace Education.Pages
                 },
             };
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 this.image.Margin = new Thickness(30, drawerHeaderMarginTop, 0, 0);
                 contactGrid.Margin = new Thickness(10, drawerHeaderMarginTop, 0, 0);
@@ -289,7 +289,7 @@ namespace Education.Pages
 
             headerGrid2.SetAppThemeColor(BackgroundColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.Global.PrimaryColor), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.Global.PrimaryColor));
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 headerGrid2.Margin = new Thickness(0, 0, 0, 35);
             }
@@ -503,9 +503,9 @@ namespace Education.Pages
 
             MessagingCenter.Subscribe<Application, bool>(this, AppResources.Updates, MenuEntryUpdates);
 
-            MessagingCenter.Subscribe<DataUiManager, DataReceivedEventArgs>(this, "ContactChanged", OnContactChanged);
+            MessagingCenter.Subscribe<DataUiManager, DataReceivedEventArgs>(this, DataUiManager.ContactChanged, OnContactChanged);
 
-            MessagingCenter.Subscribe<DataUiManager, DataReceivedEventArgs>(this, "ProfileImageChanged", OnProfileImageChanged);
+            MessagingCenter.Subscribe<DataUiManager, DataReceivedEventArgs>(this, DataUiManager.ProfileImageChanged, OnProfileImageChanged);
 
             #endregion
         }
@@ -541,7 +541,7 @@ namespace Education.Pages
             }
 
             int sizeIndex = DependencyService.Get<IDeviceSettings>().SizeCategory();
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 if (sizeIndex > 4 && sizeIndex < 7)
                 {
@@ -621,7 +621,7 @@ namespace Education.Pages
             navigationDrawer.DrawerHeaderHeight = headerHeight;
             navigationDrawer.DrawerFooterHeight = footerHeight;
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 if (DeviceDisplay.MainDisplayInfo.Orientation != DisplayOrientation.Landscape)
                 {
@@ -1139,7 +1139,7 @@ namespace Education.Pages
               
                 // The troubleshooting link is added to the third grid row only on Android. On
                 // other platforms that Auto row stays empty.
-                if(Device.RuntimePlatform == "Android")
+                if(Device.RuntimePlatform == Device.Android)
                 {
                     //Footer with troubleshooting functionallity for Android
                     Label headerOutro = new Label()
@@ -1456,8 +1456,8 @@ namespace Education.Pages
                     MessagingCenter.Unsubscribe<Application, bool>(this, AppResources.Updates);
 
                     // Unregister Interface Events
-                    MessagingCenter.Unsubscribe<DataUiManager, DataReceivedEventArgs>(this, "ContactChanged");
-                    MessagingCenter.Unsubscribe<DataUiManager, DataReceivedEventArgs>(this, "ProfileImageChanged");
+                    MessagingCenter.Unsubscribe<DataUiManager, DataReceivedEventArgs>(this, DataUiManager.ContactChanged);
+                    MessagingCenter.Unsubscribe<DataUiManager, DataReceivedEventArgs>(this, DataUiManager.ProfileImageChanged);
 
 
                     // The switch to the login page is the last step, after all caches, credentials
@@ -1575,22 +1575,22 @@ namespace Education.Pages
 
         #region MenuEntryMessages / MenuEntryCalendar / MenuEntryAbsences
 
-        private void MenuEntryMessages(Application args, bool logout)
+        private void MenuEntryMessages(Application args, bool show)
         {
             ChangeMenuEntry(AppResources.Messages);
         }
 
-        private void MenuEntryCalendar(Application args, bool logout)
+        private void MenuEntryCalendar(Application args, bool show)
         {
             ChangeMenuEntry(AppResources.Calendar);
         }
 
-        private void MenuEntryAbsences(Application args, bool logout)
+        private void MenuEntryAbsences(Application args, bool show)
         {
             ChangeMenuEntry(AppResources.Absences);
         }
 
-        private void MenuEntryUpdates(Application args, bool logout)
+        private void MenuEntryUpdates(Application args, bool show)
         {
             ChangeMenuEntry(AppResources.Updates);
         }

@@ -110,11 +110,11 @@ namespace Education.Pages
                                         ExpandMode = ExpandMode.MultipleOrNone
                                     };
             //adding content to the AccordionItem
-            AccordionItem emailSection = GetContactSection();
-            AccordionItem phoneSection = GetAddressSection();
+            AccordionItem contactSection = GetContactSection();
+            AccordionItem addressSection = GetAddressSection();
 
-            accordion.Items.Add(emailSection);
-            accordion.Items.Add(phoneSection);
+            accordion.Items.Add(contactSection);
+            accordion.Items.Add(addressSection);
 
             //add children to the root grid
             parent.Children.Add(accordion, 0, 1);
@@ -186,7 +186,7 @@ namespace Education.Pages
 
             // Contact updates are received only while the page is visible. The subscription is
             // removed again in OnDisappearing.
-            MessagingCenter.Subscribe<DataUiManager, DataReceivedEventArgs>(this, "ContactChanged", OnContactChanged);
+            MessagingCenter.Subscribe<DataUiManager, DataReceivedEventArgs>(this, DataUiManager.ContactChanged, OnContactChanged);
         }
 
         protected override void OnDisappearing()
@@ -194,7 +194,7 @@ namespace Education.Pages
             base.OnDisappearing();
 
             // Unsubscribing here stops updates from reaching the page once it is no longer shown.
-            MessagingCenter.Unsubscribe<DataUiManager, DataReceivedEventArgs>(this, "ContactChanged");
+            MessagingCenter.Unsubscribe<DataUiManager, DataReceivedEventArgs>(this, DataUiManager.ContactChanged);
         }
 
         /// <summary>
@@ -444,8 +444,8 @@ namespace Education.Pages
             popupLayoutQRCode.SetAppThemeColor(BackgroundColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
 
             Grid imageAsButtonGrid = new Grid {BackgroundColor = Color.Transparent};
-            TapGestureRecognizer profileImageTapGesture = new TapGestureRecognizer();
-            profileImageTapGesture.Tapped += (sender, args) =>
+            TapGestureRecognizer qrCodeTapGesture = new TapGestureRecognizer();
+            qrCodeTapGesture.Tapped += (sender, args) =>
                                              {
                                                  // Opens the enlarged code. Brightness and
                                                  // keep-screen-on are changed only after the popup is
@@ -456,7 +456,7 @@ namespace Education.Pages
                                                  DependencyService.Get<IBrightnessService>().SetBrightness(1);
                                                  DeviceDisplay.KeepScreenOn = true;
                                              };
-            imageAsButtonGrid.GestureRecognizers.Add(profileImageTapGesture);
+            imageAsButtonGrid.GestureRecognizers.Add(qrCodeTapGesture);
 
             parent.Children.Add(qrCode, 0, 0);
             // This transparent grid shares cell (0,0) with the code and is added after it, so it
@@ -528,7 +528,7 @@ namespace Education.Pages
         {
             AccordionItem accordionItem = GetBaseItem(AppResources.Contact);
 
-            Grid antenEmailSectionLayoutForm = new Grid
+            Grid contactDetails = new Grid
                                                {
                                                    RowDefinitions =
                                                    {
@@ -536,13 +536,13 @@ namespace Education.Pages
                                                        new RowDefinition {Height = GridLength.Auto}
                                                    }
                                                };
-            antenEmailSectionLayoutForm.SetAppThemeColor(BackgroundColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
+            contactDetails.SetAppThemeColor(BackgroundColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
 
             //the adding on the rows shows already the main layout section, rows are now not only there for the layout placeholder, these represents the rows in the accordion
-            antenEmailSectionLayoutForm.Children.Add(GetPhoneGrid(), 0, 0);
-            antenEmailSectionLayoutForm.Children.Add(GetMailGrid(), 0, 1);
+            contactDetails.Children.Add(GetPhoneGrid(), 0, 0);
+            contactDetails.Children.Add(GetMailGrid(), 0, 1);
 
-            accordionItem.Content = antenEmailSectionLayoutForm;
+            accordionItem.Content = contactDetails;
             return accordionItem;
         }
 
@@ -594,12 +594,12 @@ namespace Education.Pages
                                   HeightRequest = 110
                               }
                           };
-            var width = DependencyService.Get<IDeviceSettings>().SizeCategory();
+            var sizeCategory = DependencyService.Get<IDeviceSettings>().SizeCategory();
             // Header and popup heights grow by 10 for each size category above 3. For example,
             // category 5 gives a header of 45 + 2*10 = 65 and a height of 110 + 20 = 130. Category
             // 3 or lower keeps 45 and 110, because Math.Max stops the values going below the base.
-            popupLayout.PopupView.HeaderHeight = 45 + Math.Max(width - 3, 0) * 10;
-            popupLayout.PopupView.HeightRequest = 110 + Math.Max(width - 3, 0) * 10;
+            popupLayout.PopupView.HeaderHeight = 45 + Math.Max(sizeCategory - 3, 0) * 10;
+            popupLayout.PopupView.HeightRequest = 110 + Math.Max(sizeCategory - 3, 0) * 10;
             popupLayout.PopupView.ShowFooter = false;
             popupLayout.PopupView.ShowHeader = true;
             popupLayout.PopupView.ShowCloseButton = false;
@@ -744,14 +744,14 @@ namespace Education.Pages
             separator.SetAppThemeColor(BoxView.ColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Separators.Dark), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Separators.Dark));
             streetGrid.Children.Add(separator, 0, 1);
 
-            TapGestureRecognizer streetCodeClick = new TapGestureRecognizer();
-            streetCodeClick.Tapped += async (sender, args) =>
+            TapGestureRecognizer streetClick = new TapGestureRecognizer();
+            streetClick.Tapped += async (sender, args) =>
                                       {
                                           // The row label shows one truncated line. The popup
                                           // shows the same value again with room for two lines.
                                           GetPopupLayout(AppResources.Street, contact.Street).Show();
                                       };
-            streetGrid.GestureRecognizers.Add(streetCodeClick);
+            streetGrid.GestureRecognizers.Add(streetClick);
             return streetGrid;
         }
 
@@ -866,12 +866,12 @@ namespace Education.Pages
             placeRow.Children.Add(place);
             placeGrid.Children.Add(placeRow, 0, 0);
 
-            TapGestureRecognizer placeCodeClick = new TapGestureRecognizer();
-            placeCodeClick.Tapped += async (sender, args) =>
+            TapGestureRecognizer placeClick = new TapGestureRecognizer();
+            placeClick.Tapped += async (sender, args) =>
                                      {
                                          GetPopupLayout(AppResources.Place, contact.City).Show();
                                      };
-            placeGrid.GestureRecognizers.Add(placeCodeClick);
+            placeGrid.GestureRecognizers.Add(placeClick);
 
 
             return placeGrid;
@@ -934,12 +934,12 @@ namespace Education.Pages
             separator.SetAppThemeColor(BoxView.ColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Separators.Dark), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Separators.Dark));
             phoneGrid.Children.Add(separator, 0, 1);
 
-            TapGestureRecognizer phoneCodeClick = new TapGestureRecognizer();
-            phoneCodeClick.Tapped += async (sender, args) =>
+            TapGestureRecognizer phoneClick = new TapGestureRecognizer();
+            phoneClick.Tapped += async (sender, args) =>
                                      {
                                          GetPopupLayout(AppResources.Phone, contact.Phone).Show();
                                      };
-            phoneGrid.GestureRecognizers.Add(phoneCodeClick);
+            phoneGrid.GestureRecognizers.Add(phoneClick);
             return phoneGrid;
         }
 
@@ -955,7 +955,7 @@ namespace Education.Pages
                              };
             emailGrid.SetAppThemeColor(BackgroundColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
 
-            Grid email = new Grid
+            Grid emailRow = new Grid
                          {
                              HorizontalOptions = LayoutOptions.FillAndExpand,
                              Margin = new Thickness(0, 6, 0, 12),
@@ -965,7 +965,7 @@ namespace Education.Pages
                                  new ColumnDefinition {Width = GridLength.Auto}
                              }
                          };
-            email.SetAppThemeColor(BackgroundColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
+            emailRow.SetAppThemeColor(BackgroundColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
 
             Label headerEmail = new Label {Text = AppResources.Email, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), Margin = new Thickness(0, 3, 0, 0), VerticalTextAlignment = TextAlignment.Center, StyleId = "profile_page_mail_label", AutomationId = "profile_page_mail_label"};
             headerEmail.SetAppThemeColor(Label.TextColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Text.Primary), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary));
@@ -985,16 +985,16 @@ namespace Education.Pages
                    };
             mail.SetAppThemeColor(Label.TextColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Text.Primary), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary));
 
-            email.Children.Add(headerEmail);
-            email.Children.Add(mail);
-            emailGrid.Children.Add(email, 0, 0);
+            emailRow.Children.Add(headerEmail);
+            emailRow.Children.Add(mail);
+            emailGrid.Children.Add(emailRow, 0, 0);
 
-            TapGestureRecognizer emailCodeClick = new TapGestureRecognizer();
-            emailCodeClick.Tapped += async (sender, args) =>
+            TapGestureRecognizer emailClick = new TapGestureRecognizer();
+            emailClick.Tapped += async (sender, args) =>
                                      {
                                          GetPopupLayout(AppResources.Email, contact.Mail).Show();
                                      };
-            emailGrid.GestureRecognizers.Add(emailCodeClick);
+            emailGrid.GestureRecognizers.Add(emailClick);
 
             return emailGrid;
         }
@@ -1151,11 +1151,11 @@ namespace Education.Pages
 
                     // The local copy holds the state from before the reload, so the next checks
                     // react only when the permission changes.
-                    var isProfileImageEditable = this.isProfileImageEditable;
+                    var wasProfileImageEditable = this.isProfileImageEditable;
                     this.isProfileImageEditable = DataUiManager.Instance.GetProfileImageChangeable().Result;
                     // A tap handler is added only when editing changes from off to on. Adding it
                     // on every refresh would stack duplicate recognizers on rightGrid.
-                    if (this.isProfileImageEditable && isProfileImageEditable != this.isProfileImageEditable)
+                    if (this.isProfileImageEditable && wasProfileImageEditable != this.isProfileImageEditable)
                     {
                         TapGestureRecognizer tapGesturePicture = new TapGestureRecognizer
                                                                  {
@@ -1170,7 +1170,7 @@ namespace Education.Pages
                         editImage.IsVisible = true;
                     }
                     //The option to change the profile image was revoked
-                    else if (!this.isProfileImageEditable && isProfileImageEditable)
+                    else if (!this.isProfileImageEditable && wasProfileImageEditable)
                     {
                         editImage.IsVisible = false;
                         // Clear removes every recognizer on rightGrid, including the image tap

@@ -67,8 +67,8 @@ namespace Education.Pages
 
             // The accordion goes in row 1 (star height) and the header in row 0 (auto height), so
             // the header keeps its natural size and the contact section takes the rest.
-            var contact = GetContactSection();
-            accordion.Items.Add(contact);
+            var contactSection = GetContactSection();
+            accordion.Items.Add(contactSection);
 
             mainGrid.Children.Add(accordion, 0, 1);
             mainGrid.Children.Add(GetHeader(), 0, 0);
@@ -79,7 +79,7 @@ namespace Education.Pages
             {
                 // Subscribe before LoadTrainer so a result sent right away is not missed;
                 // OnTrainerChanged removes this subscription once a message reports IsComplete.
-                MessagingCenter.Subscribe<DataUiManager, DataReceivedEventArgs>(this, "TrainerChanged", OnTrainerChanged);
+                MessagingCenter.Subscribe<DataUiManager, DataReceivedEventArgs>(this, DataUiManager.TrainerChanged, OnTrainerChanged);
 
                 DataUiManager.Instance.LoadTrainer(currentOperation.TrainerEsIdECS.ToString());
             }
@@ -787,7 +787,7 @@ namespace Education.Pages
             // The completion message carries no data: it only ends the subscription.
             if (args.IsComplete)
             {
-                MessagingCenter.Unsubscribe<DataUiManager, DataReceivedEventArgs>(this, "TrainerChanged");
+                MessagingCenter.Unsubscribe<DataUiManager, DataReceivedEventArgs>(this, DataUiManager.TrainerChanged);
                 return;
             }
             try

@@ -62,9 +62,9 @@ namespace Education.Views
         Grid pullableContent = new Grid();
 
         // Inltialisierung columns mit platformspezifischen Größen
-        int column1 = Device.RuntimePlatform == "Android" ? 80 : 85;
+        int column1 = Device.RuntimePlatform == Device.Android ? 80 : 85;
 
-        int column2 = Device.RuntimePlatform == "Android" ? 80 : 85;
+        int column2 = Device.RuntimePlatform == Device.Android ? 80 : 85;
 
         /// <summary>
         /// Popup zur Anzeige falsches Datum
@@ -276,7 +276,7 @@ namespace Education.Views
             int sizeCategory = DependencyService.Get<IDeviceSettings>().SizeCategory();
 
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 if (sizeCategory < 4)
                 {
@@ -333,9 +333,9 @@ namespace Education.Views
             }
             else
             {
-                column1 = Device.RuntimePlatform == "Android" ? 80 : 85;
+                column1 = Device.RuntimePlatform == Device.Android ? 80 : 85;
 
-                column2 = Device.RuntimePlatform == "Android" ? 80 : 85;
+                column2 = Device.RuntimePlatform == Device.Android ? 80 : 85;
             }
 
             // The item template reads column1 and column2 when it is created, so it is rebuilt to
@@ -643,12 +643,12 @@ namespace Education.Views
             return new GroupDescriptor()
             {
                 PropertyName = "From",
-                KeySelector = (object obj1) =>
+                KeySelector = (object obj) =>
                 {
-                    Absence absences = obj1 as Absence;
+                    Absence absence = obj as Absence;
                     // The month name follows the current culture because the format has no culture
                     // given.
-                    return absences.From.ToString("MMMM ") + absences.From.Year.ToString();
+                    return absence.From.ToString("MMMM ") + absence.From.Year.ToString();
                 },
                 Comparer = new CustomAbsenceComparer()
             };

@@ -59,7 +59,7 @@ namespace Education.Views
                 VerticalOptions = LayoutOptions.Start,
                 IsVisible = false,
                 Margin = 0,
-                HeightRequest = Device.RuntimePlatform == "Android"? 10:5,
+                HeightRequest = Device.RuntimePlatform == Device.Android? 10:5,
 
             };
 

@@ -67,16 +67,16 @@ namespace Education.Pages.Appointment
         async Task SetContent()
         {
             // loading
-            var IndicatorAndroid = new LoadMoreIndicator { IsRunning = true, IsVisible = true, VerticalOptions = LayoutOptions.Center };
-            IndicatorAndroid.SetAppThemeColor(ActivityIndicator.ColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.Global.PrimaryColor), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.Global.PrimaryColor));
+            var indicator = new LoadMoreIndicator { IsRunning = true, IsVisible = true, VerticalOptions = LayoutOptions.Center };
+            indicator.SetAppThemeColor(ActivityIndicator.ColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.Global.PrimaryColor), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.Global.PrimaryColor));
             if (Device.RuntimePlatform == Device.Android)
             {
                 // The indicator is halved on Android only. Other platforms keep the default size.
-                IndicatorAndroid.Scale = 0.5;
+                indicator.Scale = 0.5;
             }
             // The loading indicator covers the page while the content is built and filled. It is
             // replaced only once LoadData has finished.
-            Content = IndicatorAndroid;
+            Content = indicator;
 
 
             // Each call builds a new grid and new label instances, so the label fields always

@@ -86,7 +86,7 @@ namespace Education.Pages.Appointment
                 // On iOS, frameless phones in landscape get 30 on the left so content stays clear
                 // of the screen cutout. Portrait resets the padding to zero. Frameless tablets in
                 // landscape keep whatever padding they had.
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     if (DeviceDisplay.MainDisplayInfo.Orientation == DisplayOrientation.Landscape)
                     {
@@ -184,7 +184,7 @@ namespace Education.Pages.Appointment
             var indicator = new LoadMoreIndicator() { IsRunning = true, VerticalOptions = LayoutOptions.Center, IsVisible = true };
             indicator.SetAppThemeColor(LoadMoreIndicator.ColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.Global.PrimaryColor), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.Global.PrimaryColor));
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
                 indicator.Scale = 0.5;
 
             Content = indicator;
@@ -440,7 +440,7 @@ namespace Education.Pages.Appointment
             };
             boxLineHor.SetAppThemeColor(BoxView.ColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Separators.Dark), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Separators.Dark));
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 boxLineHor.Margin = new Thickness(100, 0, 100, 8);
             }
@@ -458,7 +458,7 @@ namespace Education.Pages.Appointment
 
             // Negative top margins pull the room text up toward the separator. The offsets differ
             // per platform to match how each one renders label spacing.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 room.Margin = new Thickness(0, -12, 0, 0);
             }
@@ -480,7 +480,7 @@ namespace Education.Pages.Appointment
 
             roomChevron.SetOnAppTheme(Image.SourceProperty, App.AppConfiguration.AppStyle.Icons.ChevronRight_Grey.Name, App.AppConfiguration.AppStyle.Icons.ChevronRight_Grey.Name);
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 roomChevron.Margin = new Thickness(0, -16, 0, 0);
             }
@@ -621,7 +621,7 @@ namespace Education.Pages.Appointment
 
             hintChevron.SetOnAppTheme(Image.SourceProperty, App.AppConfiguration.AppStyle.Icons.ChevronRight_Grey.Name, App.AppConfiguration.AppStyle.Icons.ChevronRight_Grey.Name);
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 hintChevron.VerticalOptions = LayoutOptions.Center;
                 hintChevron.Margin = new Thickness(0, 2, 0, 0);
@@ -691,7 +691,7 @@ namespace Education.Pages.Appointment
 
                 headerLabel.SetAppThemeColor(Label.TextColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Text.Primary), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary));
 
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     headerLabel.Margin = new Thickness(0, 13, 0, 0);
                 }

@@ -1602,7 +1602,7 @@ namespace Education.Pages.PopUps
             // The combo box is kept in reasonComboBox, because ConfirmChangesAsync reads
             // SelectedItem from it and casts it to AbsenceReason. The initial Text is only a
             // prompt, so SelectedItem stays null until a reason is picked.
-            var comboBoxReason = reasonComboBox = new SfComboBox
+            reasonComboBox = new SfComboBox
             {
                 StyleId = "popupLayout_repeatComboBox",
                 AutomationId = "popupLayout_repeatComboBox",
@@ -1618,17 +1618,17 @@ namespace Education.Pages.PopUps
                 ShowClearButton = false,
             };
 
-            comboBoxReason.SetAppThemeColor(
+            reasonComboBox.SetAppThemeColor(
                 SfComboBox.TextColorProperty,
                 Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Text.Primary),
                 Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary)
             );
-            comboBoxReason.SetAppThemeColor(
+            reasonComboBox.SetAppThemeColor(
                 SfComboBox.DropDownBackgroundColorProperty,
                 Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary),
                 Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary)
             );
-            comboBoxReason.SetAppThemeColor(
+            reasonComboBox.SetAppThemeColor(
                 SfComboBox.DropDownTextColorProperty,
                 Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Text.Primary),
                 Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary)
@@ -1640,7 +1640,7 @@ namespace Education.Pages.PopUps
                 AutomationId = "popupLayout_comboBoxPicker",
                 ShowHint = false,
                 ShowHelperText = false,
-                InputView = comboBoxReason,
+                InputView = reasonComboBox,
                 InputViewPadding = new Thickness(10, 0, 0, 0)
             };
 
