@@ -1779,7 +1779,7 @@ namespace Education.DataController
             {
                 try
                 {
-                    string _url = await this.GetUrlBildKontaktBildAsync(authUser.KontaktEskey, maxWidth, maxHeight).ConfigureAwait(false);
+                    string url = await this.GetUrlBildKontaktBildAsync(authUser.KontaktEskey, maxWidth, maxHeight).ConfigureAwait(false);
 
                     string authToken = await EsAuthManager.GetAuthTokenAsync(true).ConfigureAwait(false);
                     if (String.IsNullOrEmpty(authToken))
@@ -1794,12 +1794,10 @@ namespace Education.DataController
                             // The URL is requested twice, once to check the status and once to
                             // read the bytes. A status that changes between the two requests
                             // surfaces as an HttpRequestException.
-                            HttpResponseMessage response = await client.GetAsync(_url);
+                            HttpResponseMessage response = await client.GetAsync(url);
                             if (response.IsSuccessStatusCode)
                             {
-                                var httpClientResult = await client.GetByteArrayAsync(_url).ConfigureAwait(false);
-
-                                return httpClientResult;
+                                return await client.GetByteArrayAsync(url).ConfigureAwait(false);
                             }
                             return null;
                         }
@@ -1819,7 +1817,7 @@ namespace Education.DataController
             {
                 try
                 {
-                    string _url = await this.GetUrlImageProfileImageAsync(authUser.Eskey).ConfigureAwait(false);
+                    string url = await this.GetUrlImageProfileImageAsync(authUser.Eskey).ConfigureAwait(false);
 
                     string authToken = await EsAuthManager.GetAuthTokenAsync(true).ConfigureAwait(false);
                     if (String.IsNullOrEmpty(authToken))
@@ -1831,11 +1829,10 @@ namespace Education.DataController
                         {
                             client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", authToken);
 
-                            HttpResponseMessage response = await client.GetAsync(_url);
+                            HttpResponseMessage response = await client.GetAsync(url);
                             if (response.IsSuccessStatusCode)
                             {
-                                var httpClientResult = await client.GetByteArrayAsync(_url).ConfigureAwait(false);
-                                return httpClientResult;
+                                return await client.GetByteArrayAsync(url).ConfigureAwait(false);
                             }
                             return null;
                         }

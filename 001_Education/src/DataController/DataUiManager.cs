@@ -213,7 +213,7 @@ namespace Education.DataController
                         if (data != null)
                         {
                             var cancellationTokenSource = new CancellationTokenSource();
-                            var t = Task.Run(async () =>
+                            Task.Run(async () =>
                             {
                                 try
                                 {
@@ -857,8 +857,7 @@ namespace Education.DataController
             {
                 var handle = await BlobCache.UserAccount.GetObject<string>("education_push_token")
                     .Catch(Observable.Return(string.Empty));
-                var data = await GetPushInspection(handle);
-                return data;
+                return await GetPushInspection(handle);
             }
             catch (Exception e)
             {

@@ -64,8 +64,6 @@ namespace Education.Helpers
                     status = results[permission];
                     if (results[permission] != PermissionStatus.Granted)
                     {
-                        status = results[permission];
-
                         var title = string.Format(AppResources.permission_dialog_title, permissionName);
                         var question = string.Format(AppResources.permission_dialog_question_android, permissionName);
                         var positive = AppResources.permission_dialog_positive;

@@ -288,19 +288,16 @@ namespace Education.VOs
 
                 var f = String.Empty;
                 var t = String.Empty;
-                var tReal = String.Empty;
 
                 if (Thread.CurrentThread.CurrentCulture.Name.StartsWith("de-")) // a bit hacky, okay
                 {
                     f = From.ToString("dd.MM.");
                     t = To.ToString("dd.MM.");
-                    tReal = To.AddDays(-1).ToString("dd.MM.");
                 }
                 else
                 {
                     f = From.ToString("dd/MM");
                     t = To.ToString("dd/MM");
-                    tReal = To.AddDays(-1).ToString("dd/MM");
                 }
 
                 if (Type == AppointmentType.Event)
@@ -386,19 +383,16 @@ namespace Education.VOs
 
                 var f = String.Empty;
                 var t = String.Empty;
-                var tReal = String.Empty;
 
                 if (Thread.CurrentThread.CurrentCulture.Name.StartsWith("de-")) // a bit hacky, okay
                 {
                     f = From.ToString("dd.MM.yy");
                     t = To.ToString("dd.MM.yy");
-                    tReal = To.AddDays(-1).ToString("dd.MM.yy");
                 }
                 else
                 {
                     f = From.ToString("dd/MM/yy");
                     t = To.ToString("dd/MM/yy");
-                    tReal = To.AddDays(-1).ToString("dd/MM/yy");
                 }
 
                 if (Type == AppointmentType.Event)

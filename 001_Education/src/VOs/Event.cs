@@ -75,7 +75,7 @@ namespace Education.VOs
         {
             // Legacy sends the flag as text; only the exact string "1" counts as true, so "true"
             // or " 1" read as false.
-            get => Settings.UseECS ? TipAvailable : string.Equals(NoteAvailablen, "1") ? true : false;
+            get => Settings.UseECS ? TipAvailable : string.Equals(NoteAvailablen, "1");
         }
 
 

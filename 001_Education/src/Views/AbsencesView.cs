@@ -474,7 +474,7 @@ namespace Education.Views
                 int months = (12 * (end.Year - start.Year)) + end.Month - start.Month;
 
                 // Noch Elemente im Nachstehenden Zeitraum zum Laden vorhanden?
-                loadMore = countBefore != absences.Count() || DateTime.Compare(start.AddMonths(months), start.AddDays((maxRange) * 7)) <= 0 ? true : false;
+                loadMore = countBefore != absences.Count() || DateTime.Compare(start.AddMonths(months), start.AddDays(maxRange * 7)) <= 0;
 
                 // IsBusy is only reset on success. After an exception it stays true until the next
                 // successful load.

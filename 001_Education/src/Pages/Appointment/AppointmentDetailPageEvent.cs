@@ -970,11 +970,7 @@ namespace Education.Pages.Appointment
                         // The factory makes a new MemoryStream over the same byte array each time
                         // the image source is read, so the control can reload the image without
                         // reusing a stream it already consumed.
-                        imageSource = ImageSource.FromStream(() =>
-                        {
-                            var ms = new MemoryStream(imageSrc);
-                            return ms;
-                        });
+                        imageSource = ImageSource.FromStream(() => new MemoryStream(imageSrc));
                     }
                 }
                 else

@@ -749,10 +749,10 @@ namespace Education.Pages.PopUps
             var fontSizeCategory = DependencyService.Get<IDeviceSettings>().SizeCategory();
             if(Device.RuntimePlatform == Device.Android) {
                 if( fontSizeCategory > 4 && fontSizeCategory < 7 ) {
-                    imageMargin = (int)( 5.0 * Math.Pow( 2.0, (double)( fontSizeCategory - 5 ) ) );
+                    imageMargin = (int)( 5.0 * Math.Pow( 2.0, fontSizeCategory - 5 ) );
                 }
                 if( fontSizeCategory > 6 ) {
-                    imageMargin = (int)( 5.0 * Math.Pow( 2.0, (double)( fontSizeCategory - 6 ) ) );
+                    imageMargin = (int)( 5.0 * Math.Pow( 2.0, fontSizeCategory - 6 ) );
                 }
             }
 
