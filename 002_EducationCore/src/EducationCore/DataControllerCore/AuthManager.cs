@@ -299,8 +299,7 @@ namespace EducationCore.DataControllerCore
             // refresh, _authTokens is the value used.
             if (_authTokens == null)
             {
-                var authTokens = await GetAuthTokensAsync().ConfigureAwait(false);
-                _authTokens = authTokens;
+                _authTokens = await GetAuthTokensAsync().ConfigureAwait(false);
             }
 
             if (_authTokens == null)
@@ -326,8 +325,7 @@ namespace EducationCore.DataControllerCore
         {
             if (_authTokens == null)
             {
-                var authTokens = await GetAuthTokensAsync().ConfigureAwait(false);
-                _authTokens = authTokens;
+                _authTokens = await GetAuthTokensAsync().ConfigureAwait(false);
             }
 
             if (_authTokens == null)
@@ -376,8 +374,7 @@ namespace EducationCore.DataControllerCore
                     await Task.Delay(5000).ConfigureAwait(false);
 
                     //read CachDb, maybe its already refreshed
-                    var authTokens = await GetAuthTokensAsync().ConfigureAwait(false);
-                    _authTokens = authTokens;
+                    _authTokens = await GetAuthTokensAsync().ConfigureAwait(false);
 
                     // Still expired when the other refresh has not finished or has failed.
                     return _authTokens == null || _authTokens.AccessTokenGueltigBis < DateTimeOffset.UtcNow ? string.Empty : _authTokens.AccessToken;

@@ -134,13 +134,12 @@ namespace EducationCore.DataControllerCore {
             {
                 // Runs on the thread pool so blocking on Result does not deadlock a caller's
                 // synchronization context.
-                var runsync = Task.Run(async () => await GetServerUrlAsync().ConfigureAwait(false));
-                return runsync.Result;
+                return Task.Run(async () => await GetServerUrlAsync().ConfigureAwait(false)).Result;
             }
-            catch (AggregateException esException)
+            catch (AggregateException ex)
             {
                 // Rethrows the original exception instead of the wrapper, losing its stack trace.
-                throw esException.InnerException;
+                throw ex.InnerException;
             }
         }
 

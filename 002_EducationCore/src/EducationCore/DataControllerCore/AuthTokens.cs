@@ -4,16 +4,6 @@ namespace EducationCore.DataControllerCore
 {
 
     /// <summary>
-    /// Login settings entered by the user: server address plus credentials.
-    /// </summary>
-    public class AuthSettings
-    {
-        public string ServerUrl { get; set; }
-        public string Username { get; set; }
-        public string Password { get; set; }
-    }
-
-    /// <summary>
     /// Access and refresh tokens, each paired with the time until which it stays valid.
     /// </summary>
     public class AuthTokens
