@@ -117,7 +117,7 @@ namespace Education.Droid
             LoadApplication(new App());
             
             // SystemUiFlags.LightStatusBar exists from API 23.
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 // The existing flags are read first so only the light-status-bar bit changes.
                 var uiFlags = (int)Window.DecorView.SystemUiVisibility; // Ensure that old UiFlags are not lost!
@@ -153,7 +153,7 @@ namespace Education.Droid
             }
 
             // Window.SetStatusBarColor exists from API 21.
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 if (((int)CrossCurrentActivity.Current.AppContext.Resources.Configuration.UiMode & 48) == 32)
                 {
@@ -170,19 +170,19 @@ namespace Education.Droid
 
             // The size category picks a theme in bands: below 5 very small, 5 small, 6 standard, 7
             // large, 8 and above very large.
-            if (size < 5)
+            if (size < DeviceSizes.SizeCategory.small)
             {
                 SetTheme(Resource.Style.TOCStyleVerySmall);
             }
-            else if (size < 6)
+            else if (size < DeviceSizes.SizeCategory.medium)
             {
                 SetTheme(Resource.Style.TOCStyleSmall);
             }
-            else if (size < 7)
+            else if (size < DeviceSizes.SizeCategory.large)
             {
                 SetTheme(Resource.Style.TOCStyleStandard);
             }
-            else if (size < 8)
+            else if (size < DeviceSizes.SizeCategory.x_large)
             {
                 SetTheme(Resource.Style.TOCStyleLarge);
             }

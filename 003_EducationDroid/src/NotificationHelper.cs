@@ -49,7 +49,7 @@ namespace Education.Droid
             get
             {
                 // Android 7.0 (Nouget)
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.N)
                 {
                     return Resource.Drawable.ic_notification; // p-512 (manual reduced)
                 }
@@ -77,7 +77,7 @@ namespace Education.Droid
         public NotificationHelper(Context context) : base(context)
         {
             // Create notification channel for VERSION_CODES.O and above https://firebase.google.com/docs/cloud-messaging/android/client
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
             {
                 NotificationChannel notificationChannel = new NotificationChannel(DEFAULT_CHANNEL, DEFAULT_CHANNEL_DISPLAY, NotificationImportance.Default)
                 {
@@ -118,7 +118,7 @@ namespace Education.Droid
             // Android 8.0 (Oreo) or above
             Notification.Builder builder;
             // On API 26 and above the builder must name the channel created in the constructor.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
             {
                 builder = new Notification.Builder(this.ApplicationContext, NotificationHelper.DEFAULT_CHANNEL)
                 .SetContentTitle(instantNotification.Title)

@@ -52,8 +52,8 @@ namespace Education.Droid
         {
             get
             {
-                // 320 is the Xhigh dpi value, so high density and below count as small.
-                return (int)s_densityDpi < 320;
+                // High density and below count as small.
+                return s_densityDpi < DisplayMetricsDensity.Xhigh;
             }
         }
 
