@@ -346,7 +346,7 @@ namespace Education.Configuration
     }
 
     /// <summary>
-    /// Without this converter the status bar text colour is written and read as its enum name
+    /// With this converter the status bar text colour is written and read as its enum name
     /// ("Dark" or "Light") rather than as a number. A name that matches no member makes
     /// deserialization throw.
     /// </summary>
