@@ -150,7 +150,8 @@ namespace Education.Tests
             device.Send("type #inputfield_reset_server " + _fixture.Server("classic"));
 
             device.Send("type #inputfield_reset_mail fremd@example.org");
-            Assert.Contains("Bitte überprüfen Sie Ihre Eingabe.", device.Send("tap #reset_send"));
+            device.Send("tap #reset_send");
+            Assert.Contains("Bitte überprüfen Sie Ihre Eingabe.", device.WaitFor("alert:"));
             device.Send("answer OK");
 
             device.Send("type #inputfield_reset_mail anna.berger@example.org");
